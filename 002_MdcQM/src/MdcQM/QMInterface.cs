@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Net.Sockets;
 using System.Windows.Forms;
-using ProfileCenter;
+using static MdcQM.ProfileCenter;
 
 namespace MdcQM
 {
@@ -116,6 +116,18 @@ namespace MdcQM
         Reject,
         RetryLater,
         Next
+    }
+
+    /// <summary>
+    /// 背景工作狀態
+    /// </summary>
+    public enum WorkState
+    {
+        NotStart,
+        Resume,
+        Retry,
+        Remove,
+        Suspend
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-using MdcCSApi = MdcCore.MdcCSApi;
+using MdcCSApi;
 
 namespace MdcQM
 {

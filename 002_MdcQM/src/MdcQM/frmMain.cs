@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using MdcQM.Plugin.DDE;
 using MdcQM.Plugin.IB;
 using MdcQM.Plugin.MDC;
-using ProfileCenter;
+using static MdcQM.ProfileCenter;
 
 namespace MdcQM
 {

@@ -8,8 +8,8 @@ using System.Drawing;
 
 using System.Windows.Forms;
 
-using ProfileCenter;
-using LogCenter;
+using static MdcQM.ProfileCenter;
+using static MdcQM.LogCenter;
 
 using MdcCSApi;
 using NDde.Foundation.Server;

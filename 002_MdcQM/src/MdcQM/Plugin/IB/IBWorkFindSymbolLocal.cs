@@ -40,7 +40,7 @@ namespace MdcQM.Plugin.IB
                 case WorkState.Retry:
                     // Records a send before each lookup attempt, including retries.
                     Proxy_.RaiseLastSend();
-                    switch (Proxy_.Parent.RequestFindSymbol(this))
+                    switch (((IRemoteQuotationRequest)Proxy_.Parent).RequestFindSymbol(this))
                     {
                         // Both Next and RetryLater leave the item in Retry, so the lookup is
                         // requested again on the next pass.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using MdcCSApi = MdcCore.MdcCSApi;
-using LogCenter;
+using MdcCSApi;
+using static MdcQM.LogCenter;
 
 namespace MdcQM.Plugin.IB
 {
@@ -16,7 +16,7 @@ namespace MdcQM.Plugin.IB
         /// </summary>
         /// <param name="proxy">訂閱行情的 IBProxy 物件.</param>
         /// <param name="message">提供市場行情請求的訊息.</param>
-        public IBWorkSubscribeL1Local(IB.IBProxy proxy, IB.IBProxyServer.CRMRequestMarketData message)
+        public IBWorkSubscribeL1Local(IB.IBProxy proxy, IBProxyServer.CRMRequestMarketData message)
         {
             this.Proxy = proxy;
             this.Exchange = message.Exchange;
@@ -29,7 +29,7 @@ namespace MdcQM.Plugin.IB
         /// </summary>
         /// <param name="message">提供市場行情請求的訊息.</param>
         /// <returns>回應特定格式的訂閱識別值.</returns>
-        public static string MakeSymbolKey(IB.IBProxyServer.CRMRequestMarketData message)
+        public static string MakeSymbolKey(IBProxyServer.CRMRequestMarketData message)
         {
             // The trailing 1 is the subscription level, matching the L1 work. GetSymbol receives
             // LocalSymbol first, the same order the constructor uses, so keys built here and in
@@ -79,7 +79,7 @@ namespace MdcQM.Plugin.IB
             // The first quotation is always accepted so a snapshot can be built. After that, only
             // quotations with some updated deal column are processed.
             return this.LastQuot == null ? true :
-                Quotation.Deal._flag.Update != MdcCSApi.QuotColumnDeal.None;
+                Quotation.Deal._flag.Update != 0;
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace MdcQM.Plugin.IB
                     // 訂閱請求.
                     this.Proxy.RaiseLastSend();
 
-                    switch (this.Proxy.Parent.SubscribeSymbolL1(this))
+                    switch (((IRemoteQuotationRequest)this.Proxy.Parent).SubscribeSymbolL1(this))
                     {
                         // Next and RetryLater both leave the work in Retry, so the subscription is
                         // attempted again on the next run.
@@ -322,7 +322,7 @@ namespace MdcQM.Plugin.IB
                                 // when all four deal fields exist. The trigger is a change in
                                 // total volume, not in last price.
                                 if (quot.Deal._flag.IsExistAll(
-                                    MdcCSApi.QuotColumnDeal.LastPrice | MdcCSApi.QuotColumnDeal.DateTime | MdcCSApi.QuotColumnDeal.TotalVolume | MdcCSApi.QuotColumnDeal.Volume) &&
+                                    MdcCSApi.QuotColumnDeal.LastPrice | MdcCSApi.QuotColumnDeal.Date | MdcCSApi.QuotColumnDeal.Time | MdcCSApi.QuotColumnDeal.TotalVolume | MdcCSApi.QuotColumnDeal.Volume) &&
                                     (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.TotalVolume)))
                                 {
                                     IBProxyServer.SRMTickSize srmvolume = new IBProxyServer.SRMTickSize(this.Message, IBProxyServer.TickType.VOLUME, (long)quot.Deal.TotalVolume);
@@ -360,9 +360,9 @@ namespace MdcQM.Plugin.IB
                         else
                         {
                             // 回應行情更新.
-                            if (quot.Deal._flag.IsExistAll(MdcCSApi.QuotColumnDeal.DateTime))
+                            if (quot.Deal._flag.IsExistAll(MdcCSApi.QuotColumnDeal.Date | MdcCSApi.QuotColumnDeal.Time))
                             {
-                                if (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.DateTime))
+                                if (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.Date | MdcCSApi.QuotColumnDeal.Time))
                                 {
                                     var wdt = quot.Deal.DateTime - TimeSpan.FromMinutes(quot.Basic.Utc);
                                     var d = Math.Floor(IBProxyServer.IBServer.DateTimeToDouble(wdt)).ToString();

@@ -5,12 +5,9 @@ using System.Linq.Expressions;
 using MdcCSApi;
 
 using MdcQM.Core;
-using MdcQM.Core.Collection;
-using MdcQM.Core.Commodity;
 
-using LogCenter;
+using static MdcQM.LogCenter;
 
-using IBApi;
 
 namespace MdcQM.Plugin.IB
 {
@@ -63,15 +60,15 @@ namespace MdcQM.Plugin.IB
         /// <summary>
         /// Decides whether an incoming quote is queued for processing. The very first quote, when
         /// LastQuot is still null, is always accepted so a snapshot can be built. After that, a
-        /// quote is accepted only when its depth Update flag differs from qN0.
+        /// quote is accepted only when its depth Update flag is not empty.
         /// </summary>
         protected override bool QuotCanProcess(MdcCSApi.Mdcs_Quotation Quotation)
         {
             if (LastQuot == null)
                 return true;
 
-            // Quotes flagged qN0 are dropped once a previous quote exists. They reach no client.
-            return Quotation.Depth._flag.Update != MdcCSApi.QuotColumnDepth.qN0;
+            // Quotes with no depth update are dropped once a previous quote exists. They reach no client.
+            return Quotation.Depth._flag.Update != 0;
         }
 
         /// <summary>
@@ -99,7 +96,7 @@ namespace MdcQM.Plugin.IB
                     // The send time is recorded before the subscribe attempt, so it is updated
                     // even when the attempt is rejected or retried.
                     Proxy.RaiseLastSend();
-                    switch (Proxy.Parent.SubscribeSymbolL2(this))
+                    switch (((IRemoteQuotationRequest)Proxy.Parent).SubscribeSymbolL2(this))
                     {
                         // Next and RetryLater both leave the work in Retry, so the next pass calls
                         // SubscribeSymbolL2 again.
@@ -249,172 +246,172 @@ namespace MdcQM.Plugin.IB
                         {
                             // IsExistAll gates on the price flag alone. The volume is sent
                             // alongside without its own check, cast from the feed's type to int.
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep1BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice1))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 0, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice1, (int)quot.Depth.BidVolume1));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep1AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice1))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 0, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice1, (int)quot.Depth.AskVolume1));
                         }
 
                         if (Message.NumRows >= 2)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep2BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice2))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 1, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice2, (int)quot.Depth.BidVolume2));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep2AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice2))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 1, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice2, (int)quot.Depth.AskVolume2));
                         }
 
                         if (Message.NumRows >= 3)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep3BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice3))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 2, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice3, (int)quot.Depth.BidVolume3));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep3AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice3))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 2, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice3, (int)quot.Depth.AskVolume3));
                         }
 
                         if (Message.NumRows >= 4)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep4BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice4))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 3, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice4, (int)quot.Depth.BidVolume4));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep4AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice4))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 3, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice4, (int)quot.Depth.AskVolume4));
                         }
 
                         if (Message.NumRows >= 5)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep5BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice5))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 4, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice5, (int)quot.Depth.BidVolume5));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep5AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice5))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 4, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice5, (int)quot.Depth.AskVolume5));
                         }
 
                         if (Message.NumRows >= 6)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep6BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice6))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 5, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice6, (int)quot.Depth.BidVolume6));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep6AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice6))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 5, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice6, (int)quot.Depth.AskVolume6));
                         }
 
                         if (Message.NumRows >= 7)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep7BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice7))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 6, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice7, (int)quot.Depth.BidVolume7));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep7AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice7))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 6, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice7, (int)quot.Depth.AskVolume7));
                         }
 
                         if (Message.NumRows >= 8)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep8BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice8))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 7, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice8, (int)quot.Depth.BidVolume8));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep8AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice8))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 7, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice8, (int)quot.Depth.AskVolume8));
                         }
 
                         if (Message.NumRows >= 9)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep9BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice9))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 8, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice9, (int)quot.Depth.BidVolume9));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep9AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice9))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 8, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice9, (int)quot.Depth.AskVolume9));
                         }
 
                         if (Message.NumRows >= 10)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep10BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice10))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 9, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice10, (int)quot.Depth.BidVolume10));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep10AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice10))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 9, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice10, (int)quot.Depth.AskVolume10));
                         }
 
                         if (Message.NumRows >= 11)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep11BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice11))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 10, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice11, (int)quot.Depth.BidVolume11));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep11AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice11))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 10, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice11, (int)quot.Depth.AskVolume11));
                         }
 
                         if (Message.NumRows >= 12)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep12BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice12))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 11, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice12, (int)quot.Depth.BidVolume12));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep12AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice12))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 11, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice12, (int)quot.Depth.AskVolume12));
                         }
 
                         if (Message.NumRows >= 13)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep13BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice13))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 12, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice13, (int)quot.Depth.BidVolume13));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep13AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice13))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 12, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice13, (int)quot.Depth.AskVolume13));
                         }
 
                         if (Message.NumRows >= 14)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep14BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice14))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 13, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice14, (int)quot.Depth.BidVolume14));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep14AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice14))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 13, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice14, (int)quot.Depth.AskVolume14));
                         }
 
                         if (Message.NumRows >= 15)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep15BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice15))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 14, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice15, (int)quot.Depth.BidVolume15));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep15AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice15))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 14, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice15, (int)quot.Depth.AskVolume15));
                         }
 
                         if (Message.NumRows >= 16)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep16BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice16))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 15, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice16, (int)quot.Depth.BidVolume16));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep16AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice16))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 15, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice16, (int)quot.Depth.AskVolume16));
                         }
 
                         if (Message.NumRows >= 17)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep17BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice17))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 16, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice17, (int)quot.Depth.BidVolume17));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep17AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice17))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 16, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice17, (int)quot.Depth.AskVolume17));
                         }
 
                         if (Message.NumRows >= 18)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep18BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice18))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 17, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice18, (int)quot.Depth.BidVolume18));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep18AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice18))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 17, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice18, (int)quot.Depth.AskVolume18));
                         }
 
                         if (Message.NumRows >= 19)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep19BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice19))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 18, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice19, (int)quot.Depth.BidVolume19));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep19AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice19))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 18, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice19, (int)quot.Depth.AskVolume19));
                         }
 
@@ -422,10 +419,10 @@ namespace MdcQM.Plugin.IB
                         // as 20, and a NumRows of 0 or less sends nothing.
                         if (Message.NumRows >= 20)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep20BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice20))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 19, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice20, (int)quot.Depth.BidVolume20));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep20AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice20))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 19, IBProxyServer.SRMMarketDepth.EOperation.Insert, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice20, (int)quot.Depth.AskVolume20));
                         }
                     }
@@ -437,12 +434,12 @@ namespace MdcQM.Plugin.IB
                         {
                             // Update is used even for a position the snapshot never inserted. That
                             // happens when the level was absent in the first quote.
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep1BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice1))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 0, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice1, (int)quot.Depth.BidVolume1));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 0, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep1AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice1))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 0, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice1, (int)quot.Depth.AskVolume1));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 0, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -450,12 +447,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 2)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep2BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice2))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 1, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice2, (int)quot.Depth.BidVolume2));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 1, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep2AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice2))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 1, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice2, (int)quot.Depth.AskVolume2));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 1, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -463,12 +460,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 3)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep3BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice3))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 2, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice3, (int)quot.Depth.BidVolume3));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 2, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep3AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice3))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 2, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice3, (int)quot.Depth.AskVolume3));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 2, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -476,12 +473,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 4)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep4BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice4))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 3, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice4, (int)quot.Depth.BidVolume4));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 3, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep4AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice4))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 3, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice4, (int)quot.Depth.AskVolume4));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 3, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -489,12 +486,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 5)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep5BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice5))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 4, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice5, (int)quot.Depth.BidVolume5));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 4, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep5AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice5))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 4, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice5, (int)quot.Depth.AskVolume5));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 4, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -502,12 +499,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 6)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep6BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice6))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 5, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice6, (int)quot.Depth.BidVolume6));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 5, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep6AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice6))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 5, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice6, (int)quot.Depth.AskVolume6));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 5, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -515,12 +512,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 7)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep7BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice7))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 6, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice7, (int)quot.Depth.BidVolume7));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 6, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep7AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice7))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 6, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice7, (int)quot.Depth.AskVolume7));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 6, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -528,12 +525,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 8)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep8BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice8))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 7, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice8, (int)quot.Depth.BidVolume8));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 7, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep8AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice8))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 7, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice8, (int)quot.Depth.AskVolume8));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 7, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -541,12 +538,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 9)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep9BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice9))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 8, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice9, (int)quot.Depth.BidVolume9));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 8, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep9AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice9))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 8, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice9, (int)quot.Depth.AskVolume9));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 8, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -554,12 +551,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 10)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep10BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice10))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 9, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice10, (int)quot.Depth.BidVolume10));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 9, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep10AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice10))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 9, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice10, (int)quot.Depth.AskVolume10));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 9, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -567,12 +564,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 11)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep11BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice11))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 10, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice11, (int)quot.Depth.BidVolume11));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 10, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep11AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice11))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 10, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice11, (int)quot.Depth.AskVolume11));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 10, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -580,12 +577,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 12)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep12BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice12))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 11, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice12, (int)quot.Depth.BidVolume12));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 11, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep12AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice12))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 11, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice12, (int)quot.Depth.AskVolume12));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 11, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -593,12 +590,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 13)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep13BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice13))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 12, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice13, (int)quot.Depth.BidVolume13));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 12, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep13AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice13))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 12, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice13, (int)quot.Depth.AskVolume13));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 12, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -606,12 +603,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 14)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep14BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice14))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 13, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice14, (int)quot.Depth.BidVolume14));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 13, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep14AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice14))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 13, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice14, (int)quot.Depth.AskVolume14));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 13, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -619,12 +616,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 15)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep15BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice15))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 14, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice15, (int)quot.Depth.BidVolume15));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 14, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep15AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice15))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 14, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice15, (int)quot.Depth.AskVolume15));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 14, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -632,12 +629,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 16)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep16BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice16))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 15, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice16, (int)quot.Depth.BidVolume16));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 15, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep16AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice16))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 15, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice16, (int)quot.Depth.AskVolume16));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 15, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -645,12 +642,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 17)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep17BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice17))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 16, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice17, (int)quot.Depth.BidVolume17));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 16, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep17AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice17))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 16, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice17, (int)quot.Depth.AskVolume17));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 16, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -658,12 +655,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 18)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep18BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice18))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 17, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice18, (int)quot.Depth.BidVolume18));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 17, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep18AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice18))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 17, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice18, (int)quot.Depth.AskVolume18));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 17, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -671,12 +668,12 @@ namespace MdcQM.Plugin.IB
 
                         if (Message.NumRows >= 19)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep19BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice19))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 18, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice19, (int)quot.Depth.BidVolume19));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 18, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep19AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice19))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 18, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice19, (int)quot.Depth.AskVolume19));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 18, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));
@@ -686,12 +683,12 @@ namespace MdcQM.Plugin.IB
                         // both paths cover the same positions.
                         if (Message.NumRows >= 20)
                         {
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep20BidPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.BidPrice20))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 19, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Bid, quot.Depth.BidPrice20, (int)quot.Depth.BidVolume20));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 19, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Bid, 0d, 0));
 
-                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.qudep20AskPrice))
+                            if (quot.Depth._flag.IsExistAll(QuotColumnDepth.AskPrice20))
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 19, IBProxyServer.SRMMarketDepth.EOperation.Update, IBProxyServer.SRMMarketDepth.ESide.Ask, quot.Depth.AskPrice20, (int)quot.Depth.AskVolume20));
                             else
                                 Session.Send(new IBProxyServer.SRMMarketDepth(Message, 19, IBProxyServer.SRMMarketDepth.EOperation.Remove, IBProxyServer.SRMMarketDepth.ESide.Ask, 0d, 0));

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Linq;
 using System.Text;
-using LogCenter;
+using static MdcQM.LogCenter;
 using MdcCSApi;
 using MdcQM.Plugin;
 using System.IO;
@@ -528,12 +528,12 @@ namespace MdcQM.Plugin.MDC
 
         public bool SubscribeQuoteL1(MDCWorkSubscribeL1Remote work)
         {
-            return SubscribeQuote_(work, QuotationType.Simple);
+            return SubscribeQuote_(work, QuotationType.Deal);
         }
 
         public bool SubscribeQuoteL2(MDCWorkSubscribeL2Remote work)
         {
-            return SubscribeQuote_(work, QuotationType.Full);
+            return SubscribeQuote_(work, QuotationType.Depth);
         }
 
         /// <summary>
@@ -595,12 +595,12 @@ namespace MdcQM.Plugin.MDC
 
         public bool UnSubscribeQuoteL1(string UniqueKey)
         {
-            return UnSubscribeQuote_(UniqueKey, QuotationType.Simple, 1);
+            return UnSubscribeQuote_(UniqueKey, QuotationType.Deal, 1);
         }
 
         public bool UnSubscribeQuoteL2(string UniqueKey)
         {
-            return UnSubscribeQuote_(UniqueKey, QuotationType.Full, 2);
+            return UnSubscribeQuote_(UniqueKey, QuotationType.Depth, 2);
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using LogCenter;
+using static MdcQM.LogCenter;
 
 namespace MdcQM.Plugin.MDC
 {
@@ -61,7 +61,7 @@ namespace MdcQM.Plugin.MDC
             {
                 {
                     Dictionary<string, string> newRC = new Dictionary<string,string>();
-                    foreach (MdcCSApi.CommodityRoot root in Response.CommodityRoots)
+                    foreach (MdcCSApi.MdcmCommodityRoot root in Response.CommodityRoots)
                     {
                         // Currency keys are exchange|root; a duplicate key keeps the first
                         // currency.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LogCenter;
+using static MdcQM.LogCenter;
 
 namespace MdcQM.Plugin.MDC
 {
@@ -80,7 +80,7 @@ namespace MdcQM.Plugin.MDC
                     0,
                     MdcCSApi.Condition.NA,
                     MdcCSApi.TimeZone.Local,
-                    MdcCSApi.Order.Ascending,
+                    MdcCSApi.Order.Asc,
                     0);
                 HistoryRequest(reqArg);
                 RaiseLastSend();
@@ -204,7 +204,7 @@ namespace MdcQM.Plugin.MDC
                         0,
                         MdcCSApi.Condition.NA,
                         MdcCSApi.TimeZone.Local,
-                        MdcCSApi.Order.Descending,
+                        MdcCSApi.Order.Desc,
                         remote.LocalWork.TickCount);
                 }
                 else
@@ -222,7 +222,7 @@ namespace MdcQM.Plugin.MDC
                         0,
                         MdcCSApi.Condition.NA,
                         MdcCSApi.TimeZone.Local,
-                        MdcCSApi.Order.Descending,
+                        MdcCSApi.Order.Desc,
                         0);
                 }
                 HistoryRequest(reqArg);

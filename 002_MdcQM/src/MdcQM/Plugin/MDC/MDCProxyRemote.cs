@@ -1,4 +1,4 @@
-using LogCenter;
+using static MdcQM.LogCenter;
 using MdcCSApi;
 using System.Windows.Forms;
 using MdcQM.Plugin;

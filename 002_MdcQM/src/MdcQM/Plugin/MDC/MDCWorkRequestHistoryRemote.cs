@@ -40,9 +40,9 @@ namespace MdcQM.Plugin.MDC
                 }
                 catch (RuntimeErrorException e)
                 {
-                    // A provider WARNING result is reported at warning level, and any other result
+                    // A request the provider denies is reported at warning level, and any other result
                     // code at error level.
-                    if (e.Result == Result.WARNING)
+                    if (e.Result == Result.RequestDenied)
                     {
                         WriteLog(LogCenter.LogState.Warning, string.Format("查詢歷史資料失敗, 參數:[{0}], 失敗原因:[{1}]", LocalWork.ToString(), e.Message));
                         ResponseWarning(e.Message);

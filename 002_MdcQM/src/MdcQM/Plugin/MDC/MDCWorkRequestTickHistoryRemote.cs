@@ -39,9 +39,9 @@ namespace MdcQM.Plugin.MDC
                 }
                 catch (RuntimeErrorException e)
                 {
-                    // The provider's WARNING result maps to ResponseWarning, and every other
+                    // A request the provider denies maps to ResponseWarning, and every other
                     // result code maps to ResponseError.
-                    if (e.Result == Result.WARNING)
+                    if (e.Result == Result.RequestDenied)
                     {
                         WriteLog(LogCenter.LogState.Warning, string.Format("查詢歷史Tick資料失敗, 參數:[{0}], 失敗原因:[{1}]", LocalWork.ToString(), e.Message));
                         ResponseWarning(e.Message);
