@@ -1,6 +1,5 @@
 namespace NDde.Foundation.Advanced.Monitor
 {
-    using NDde.Foundation.Advanced.Native;
     using System;
     using System.Runtime.CompilerServices;
 
