@@ -344,4 +344,84 @@ namespace MdcCSApi
         public Int32 Top;
     }
 
+    /// <summary>
+    /// Log switches handed to mdca_log_flag; None turns the native log off.
+    /// </summary>
+    [Flags]
+    public enum LogFlag : int
+    {
+        None = 0
+    }
+    public enum CommodityMethod : int
+    {
+        Create = 1,
+        Update = 2,
+        Delete = 3
+    }
+    /// <summary>
+    /// A start goes Connecting, Connected, Initializing, Downloading, InitializationComplete and
+    /// Running; ErrorAccount, ErrorCommodity and KickedOut end it, and a close reports
+    /// Disconnecting then Disconnected. The stand-in in stubs/mdcapi uses the same numbers.
+    /// </summary>
+    public enum ConnectionState : int
+    {
+        Connecting = 1,
+        Connected = 2,
+        Initializing = 3,
+        Downloading = 4,
+        InitializationComplete = 5,
+        Running = 6,
+        Disconnecting = 7,
+        Disconnected = 8,
+        ErrorAccount = 9,
+        ErrorCommodity = 10,
+        KickedOut = 11
+    }
+    /// <summary>
+    /// Same numbers as ResponseDataType, so a response names the kind that was asked for.
+    /// </summary>
+    public enum DataType : int
+    {
+        Tick = 0x01,
+        Candlestick = 0x03
+    }
+    public enum DockMode : int
+    {
+        Auto = 0
+    }
+    public enum Condition : int
+    {
+        NA = 0
+    }
+    /// <summary>
+    /// S* are securities (stock, warrant, index, stock and index options), F* are futures
+    /// (commodity, index, stock, currency, interest) and FQ* options on futures. The stand-in in
+    /// stubs/mdcapi uses the same numbers.
+    /// </summary>
+    public enum CommodityCategory : int
+    {
+        STKC = 1,
+        STKCWTC = 2,
+        SIDXC = 3,
+        SSTCO = 4,
+        SIDXO = 5,
+        FFUTC = 6,
+        FIDXC = 7,
+        FSTKC = 8,
+        FCURC = 9,
+        FINTC = 10,
+        FQEF = 11,
+        FQSTK = 12
+    }
+    public enum ContractMode : int
+    {
+        None = 0
+    }
+    [Flags]
+    public enum CommodityCondition : int
+    {
+        Call = 0x1,
+        Put = 0x2
+    }
+
 }

@@ -8,7 +8,7 @@ namespace MdcCSApi
     /// Managed copy of a native commodity root record, filled once from unmanaged memory so later
     /// reads never touch native memory.
     /// </summary>
-    internal class MdcmCommodityRoot
+    public class MdcmCommodityRoot
     {
         internal MdcSession conn_;
 
@@ -108,5 +108,37 @@ namespace MdcCSApi
             get;
             internal set;
         }
+    }
+
+    /// <summary>
+    /// Native commodity root record; Pack=4 and the field order are shared with the native
+    /// library. Name is UTF-8 bytes, the other texts are ANSI.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 4)]
+    internal struct Mdcm_CommodityRoot
+    {
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
+        public string Exch;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string Abbr;
+        public CommodityCategory Category;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+        public byte[] Name;
+        public double DailyLimit;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
+        public string ExchangeAbbr;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
+        public string HolidayAbbr;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 8)]
+        public string Currency;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
+        public string TradeSessionAbbr;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
+        public string PriceScaleAbbr;
+        public ContractMode ContractMode;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 24)]
+        public string TargetExchAbbr;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
+        public string TargetCommCode;
     }
 }

@@ -102,7 +102,7 @@ namespace MdcQM.Plugin.DDE {
       case WorkState.NotStart:
       case WorkState.Retry:
         Proxy.RaiseLastSend();
-        WorkResult result = Proxy.Parent.SubscribeSymbolL2(this);
+        WorkResult result = ((IRemoteQuotationRequest)Proxy.Parent).SubscribeSymbolL2(this);
         // Next and RetryLater both set Retry, so the request repeats on every call with no limit
         // here. Done and Reject both lead to removal.
         switch (result) {
