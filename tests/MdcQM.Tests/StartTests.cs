@@ -1,0 +1,31 @@
+using System.Linq;
+using MdcQM;
+using Xunit;
+
+namespace MdcQM.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void MainWindowStartsEveryPluginAndSavesTheProfileOnClose()
+        {
+            string profile;
+            IProxy[] plugins;
+            using (var app = new AppHost())
+            {
+                profile = app.ProfilePath;
+                plugins = app.Ui(() => app.Main.Plugins);
+                Assert.Equal(new[] { "MDC", "IB", "DDE" }, plugins.Select(p => p.UKey));
+                Assert.Equal(new object[] { plugins[0] }, app.Ui(() => app.Main.Remotes));
+                Assert.Equal(new object[] { plugins[1], plugins[2] }, app.Ui(() => app.Main.Locals));
+                AppHost.WaitUntil(() => plugins.All(p => p.ProxyState == ProxyState.Started), "every plugin started");
+            }
+            Assert.All(plugins, p => Assert.Equal(ProxyState.Stoped, p.ProxyState));
+
+            var saved = new ProfileCenter(profile).Main.Plugins.Values;
+            Assert.Equal(new[] { "MDC", "IB", "DDE" }, saved.Select(p => p.Key));
+            Assert.Equal(new[] { "MDC", "IB", "DDE" }, saved.Select(p => p.ServiceName));
+            Assert.All(saved, p => Assert.True(p.AutoRun));
+        }
+    }
+}
