@@ -187,7 +187,8 @@ namespace MdcQM.Plugin.MDC
 
                 MdcCSApi.RequestArgument reqArg;
                 // With no start time, the request goes back 12 hours from the end time and is
-                // limited to TickCount, newest first.
+                // limited to TickCount, newest first; with a start time it goes 12 hours forward,
+                // oldest first.
                 if (remote.LocalWork.StartTime == DateTime.MinValue)
                 {
                     // 往回請求一定的 Ticks
@@ -209,7 +210,8 @@ namespace MdcQM.Plugin.MDC
                 }
                 else
                 {
-                    // 往前請求範圍的 Ticks
+                    // 往後請求一定的 Ticks
+                    // 排序方式 Order 設定 = Ascending
                     reqArg = new MdcCSApi.RequestArgument(
                         id,
                         exch,
@@ -218,12 +220,12 @@ namespace MdcQM.Plugin.MDC
                         MdcCSApi.DockMode.Auto,
                         false,
                         remote.LocalWork.StartTime,
-                        remote.LocalWork.EndTime,
+                        remote.LocalWork.StartTime + new TimeSpan(12, 0, 0), // 往後 12 小時
                         0,
                         MdcCSApi.Condition.NA,
                         MdcCSApi.TimeZone.Local,
-                        MdcCSApi.Order.Desc,
-                        0);
+                        MdcCSApi.Order.Asc,
+                        remote.LocalWork.TickCount);
                 }
                 HistoryRequest(reqArg);
                 RaiseLastSend();
@@ -260,12 +262,12 @@ namespace MdcQM.Plugin.MDC
                         switch (Response.RespDataType)
                         {
                             case MdcCSApi.ResponseDataType.Tick:
-                                // Ticks arrive newest first and are reversed here into time order;
-                                // ticks is sized to the raw count, so a skipped record leaves a
-                                // null slot at the end.
+                                // Descending answers arrive newest first and are reversed here
+                                // into time order; ticks is sized to the raw count, so a skipped
+                                // record leaves a null slot at the end.
                                 for (int i = Response.Datas.Count; i > 0; i--)
                                 {
-                                    MdcCSApi.Mdcs_Tick srcTk = (MdcCSApi.Mdcs_Tick)Response.Datas[i-1];
+                                    MdcCSApi.Mdcs_Tick srcTk = (MdcCSApi.Mdcs_Tick)Response.Datas[(Argument.Order == MdcCSApi.Order.Desc) ? i - 1 : Response.Datas.Count - i];
                                     try
                                     {
                                         tk = new Tick();
