@@ -315,6 +315,9 @@ namespace NDde.Foundation.Server
 
         private static void StartAdvise(DdemlServer server, DdemlConversation conversation, string item)
         {
+            // Held from the check through OnStartAdvise to the OK, as under DDEML, where the callback
+            // and Advise both run on the server's one thread: an Advise made meanwhile (the current
+            // data) waits here, then finds the item, and no DATA line for the item precedes its OK.
             lock (conversation.Sync)
             {
                 if (conversation.Items.Contains(item))
@@ -322,25 +325,21 @@ namespace NDde.Foundation.Server
                     conversation.WriteLine("ERROR already advised: " + item);
                     return;
                 }
-            }
 
-            try
-            {
-                if (!server.OnStartAdvise(conversation, item, TextFormat))
+                try
                 {
-                    Reply(conversation, "ERROR advise refused: " + item);
+                    if (!server.OnStartAdvise(conversation, item, TextFormat))
+                    {
+                        Reply(conversation, "ERROR advise refused: " + item);
+                        return;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Reply(conversation, "ERROR " + ex.Message);
                     return;
                 }
-            }
-            catch (Exception ex)
-            {
-                Reply(conversation, "ERROR " + ex.Message);
-                return;
-            }
 
-            // Added and answered under one lock, so no DATA line for the item precedes its OK.
-            lock (conversation.Sync)
-            {
                 if (!conversation.Closed)
                 {
                     conversation.Items.Add(item);

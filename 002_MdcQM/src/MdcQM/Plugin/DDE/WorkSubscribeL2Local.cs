@@ -78,12 +78,12 @@ namespace MdcQM.Plugin.DDE {
     /// <param name="Quotation">行情</param>
     /// <returns>訂閱或退訂</returns>
     protected override bool QuotCanProcess(Mdcs_Quotation Quotation) {
-      // The first quote always passes. After that, only quotes whose Basic or Deal update flag is
-      // nonzero pass; the order-book levels are not tested here.
+      // The first quote always passes. After that, only quotes whose Depth update flag is
+      // nonzero pass.
       if (LastQuot == null) {
         return true;
       }
-      return (Quotation.Basic._flag.Update != 0 || Quotation.Deal._flag.Update != 0);
+      return (Quotation.Depth._flag.Update != 0);
     }
   /// <summary>
   /// 使用 <see cref="Proxy"/>.Profile.Key & ":" & <see cref="SymbolKey"/> 為索引鍵
