@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MdcQM;
@@ -114,6 +115,9 @@ namespace MdcQM.Tests
         {
             if (ui.IsAlive)
             {
+                // A balloon tip left by an error log can hang mono's runner at exit, so the tray
+                // icon goes first.
+                Ui(() => ((NotifyIcon)typeof(frmMain).GetField("notify", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main)).Visible = false);
                 Main.BeginInvoke(new Action(Main.Close));
                 Answer(DialogResult.Yes);
                 ui.Join(30000);

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
-using System.Windows.Forms;
 using Xunit;
 
 namespace MdcQM.Tests
@@ -98,9 +96,6 @@ namespace MdcQM.Tests
             {
                 dde.Send("ADVISE " + item, "ERROR advise refused: " + item);
                 Assert.Contains(Logged("DDE", LogCenter.LogState.Error), d => d.StartsWith("OnStartAdvise") && d.Contains(reason));
-                // Under mono a balloon tip (frmMain shows one for each error logged) still up when the
-                // window closes hangs the test runner at unload; hiding the tray icon first closes it.
-                app.Ui(() => ((NotifyIcon)typeof(frmMain).GetField("notify", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app.Main)).Visible = false);
             }
         }
 

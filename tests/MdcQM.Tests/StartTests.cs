@@ -20,7 +20,8 @@ namespace MdcQM.Tests
                 Assert.Equal(new object[] { plugins[1], plugins[2] }, app.Ui(() => app.Main.Locals));
                 AppHost.WaitUntil(() => plugins.All(p => p.ProxyState == ProxyState.Started), "every plugin started");
             }
-            Assert.All(plugins, p => Assert.Equal(ProxyState.Stoped, p.ProxyState));
+            // MDC reaches Stoped when the server reports the connection closed.
+            AppHost.WaitUntil(() => plugins.All(p => p.ProxyState == ProxyState.Stoped), "every plugin stopped");
 
             var saved = new ProfileCenter(profile).Main.Plugins.Values;
             Assert.Equal(new[] { "MDC", "IB", "DDE" }, saved.Select(p => p.Key));
