@@ -283,6 +283,7 @@ namespace MdcQM.Plugin.MDC
                         // The cache is saved on every stop, so a restart within the hour can reuse
                         // the commodity list without downloading it again.
                         Financial.Save();
+                        SetState(ProxyState.Stoped, LogState.Information, "服務已中止");
                     }
                     catch (Exception ex)
                     {
@@ -875,9 +876,6 @@ namespace MdcQM.Plugin.MDC
                 case ConnectionState.Disconnecting:
                     {
                         AccountInfos.Clear();
-                        // Disconnecting is the only way to reach Stoped, so a Stop from Started
-                        // stays in Stoping until the session reports this.
-                        SetState(ProxyState.Stoped, LogState.Information, "服務已中止");
                     }
                     break;
             }
