@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
-using System.Text;
+using IBProxyServer.Tests;
 using System.Threading;
 using System.Windows.Forms;
 using MdcQM;
@@ -42,32 +41,15 @@ namespace MdcQM.Tests
             return app;
         }
 
-        static byte[] Framed(byte[] b) => BitConverter.GetBytes(IPAddress.HostToNetworkOrder(b.Length)).Concat(b).ToArray();
-
-        static byte[] Exact(Stream s, int n)
-        {
-            var b = new byte[n];
-            for (int got = 0, r; got < n; got += r)
-                if ((r = s.Read(b, got, n - got)) == 0) throw new EndOfStreamException();
-            return b;
-        }
-
         /// <summary>A TWS API client asks the IB plugin for contract details: "exchange code symbol" of each answer.</summary>
         static List<string> Search(AppHost app, string symbol, string secType, string exchange)
         {
-            using (var tcp = new TcpClient("127.0.0.1", app.IBPort))
+            using (var c = new TwsClient(app.IBPort).Open(true))
             {
-                var s = tcp.GetStream();
-                s.ReadTimeout = 20000;
-                var head = Encoding.ASCII.GetBytes("API\0").Concat(Framed(Encoding.ASCII.GetBytes("v100..139"))).ToArray();
-                s.Write(head, 0, head.Length);
-                foreach (string m in new[] { "71,2,1,", "9,8,5,0," + symbol + "," + secType + ",,0,,," + exchange + ",,TWD,,,0,," })
-                {
-                    var b = Framed(Encoding.ASCII.GetBytes(m.Replace(',', '\0') + "\0"));
-                    s.Write(b, 0, b.Length);
-                }
+                c.Stream.ReadTimeout = 20000;
+                c.Send(9, 8, 5, 0, symbol, secType, "", 0, "", "", exchange, "", "TWD", "", "", 0, "", "");
                 var found = new List<string>();
-                for (string[] f; (f = Encoding.UTF8.GetString(Exact(s, IPAddress.NetworkToHostOrder(BitConverter.ToInt32(Exact(s, 4), 0)))).Split('\0'))[0] != "52"; )
+                for (string[] f; (f = c.Next())[0] != "52"; )
                     if (f[0] == "10") found.Add(f[8] + " " + f[10] + " " + f[3]);
                 return found;
             }
@@ -108,8 +90,6 @@ namespace MdcQM.Tests
             using (var app = new AppHost(ib: false, dde: false, autoRun: false))
             {
                 IProxy mdc = app.Plugin("MDC");
-                var shown = LogCenter.Log; // the errors go to a log the main window does not show as balloon tips:
-                LogCenter.Log = new LogCenter(Path.Combine(app.Dir, "quiet")); // mono fails at exit on one left open
                 if (fault == "password")
                     File.WriteAllText(app.DataFile, File.ReadAllText(app.DataFile).Replace("demo,demo123", "demo,other"));
                 if (fault == "nodata")
@@ -124,8 +104,6 @@ namespace MdcQM.Tests
                 WaitState(mdc, state, reason);
                 Thread.Sleep(500); // the session's own Disconnecting follows
                 Assert.Equal(state, mdc.ProxyState);
-                LogCenter.Log.Stop();
-                LogCenter.Log = shown;
             }
         }
 

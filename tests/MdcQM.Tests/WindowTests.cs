@@ -40,7 +40,8 @@ namespace MdcQM.Tests
         static T Open<T>(AppHost app) where T : Form
         {
             T form = null;
-            AppHost.WaitUntil(() => (form = app.Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible))) != null, typeof(T).Name);
+            // Only a form of this app's UI thread: earlier tests' windows stay in OpenForms.
+            AppHost.WaitUntil(() => (form = app.Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && !f.InvokeRequired))) != null, typeof(T).Name);
             return form;
         }
 
