@@ -361,7 +361,7 @@ namespace MdcCSApi
     /// <summary>
     /// A start goes Connecting, Connected, Initializing, Downloading, InitializationComplete and
     /// Running; ErrorAccount, ErrorCommodity and KickedOut end it, and a close reports
-    /// Disconnecting then Disconnected. The stand-in in stubs/mdcapi uses the same numbers.
+    /// Disconnecting then Disconnected.
     /// </summary>
     public enum ConnectionState : int
     {
@@ -395,8 +395,7 @@ namespace MdcCSApi
     }
     /// <summary>
     /// S* are securities (stock, warrant, index, stock and index options), F* are futures
-    /// (commodity, index, stock, currency, interest) and FQ* options on futures. The stand-in in
-    /// stubs/mdcapi uses the same numbers.
+    /// (commodity, index, stock, currency, interest) and FQ* options on futures.
     /// </summary>
     public enum CommodityCategory : int
     {

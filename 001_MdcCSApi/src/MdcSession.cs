@@ -45,7 +45,7 @@ namespace MdcCSApi
 
         /// <summary>
         /// Creates the native connection when there is none and starts logging in; the progress
-        /// comes through OnConnectionState. The first call checks the native library's version.
+        /// comes through OnConnectionState.
         /// </summary>
         public void Start(string domain, string id, string password, string subsys)
         {
@@ -53,7 +53,6 @@ namespace MdcCSApi
             {
                 if (!Initialized)
                 {
-                    ApiEntry.IsVersionEqual(true);
                     ApiEntry.mdca_initial();
                     Initialized = true;
                 }

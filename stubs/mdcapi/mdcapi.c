@@ -709,24 +709,9 @@ static int start_thread(conn_t *c)
 
 /* ---- exported entry points ---- */
 
-int64_t mdca_version(void)
-{
-    return 0x00091400;
-}
-
-const char *mdca_file_version(void)
-{
-    return "0.9.20.0";
-}
-
 int mdca_initial(void)
 {
     pthread_once(&g_cols_once, build_cols);
-    return 1;
-}
-
-int mdca_terminal(void)
-{
     return 1;
 }
 

@@ -68,7 +68,7 @@ namespace MdcQM.Tests
                 var contracts = ms.Take(ms.Count - 1).ToArray();
                 Assert.Equal(codes, string.Join(",", contracts.Select(m => m[10])));
                 if (first != null)
-                    Assert.Equal(first, string.Join(",", new[] { 3, 5, 6, 7, 9, v100 ? 21 : 20 }.Select(i => contracts[0][i])));
+                    Assert.Equal(first, string.Join(",", new[] { 3, 5, 6, 7, 9, 11 }.Select(i => contracts[0][i])));
             }
         }
 

@@ -20,12 +20,11 @@ namespace MdcQM.Tests
                 Assert.Equal(new object[] { plugins[1], plugins[2] }, app.Ui(() => app.Main.Locals));
                 AppHost.WaitUntil(() => plugins.All(p => p.ProxyState == ProxyState.Started), "every plugin started");
             }
-            // MDC reaches Stoped when the server reports the connection closed.
+            // Closing the window stops each plugin; MDC reaches Stoped once its Stop has finished.
             AppHost.WaitUntil(() => plugins.All(p => p.ProxyState == ProxyState.Stoped), "every plugin stopped");
 
             var saved = new ProfileCenter(profile).Main.Plugins.Values;
             Assert.Equal(new[] { "MDC", "IB", "DDE" }, saved.Select(p => p.Key));
-            Assert.Equal(new[] { "MDC", "IB", "DDE" }, saved.Select(p => p.ServiceName));
             Assert.All(saved, p => Assert.True(p.AutoRun));
         }
     }

@@ -21,31 +21,7 @@ namespace IBProxyServer {
         public String LocalSymbol;
         public String MarketName;
         public String TradingClass;
-        public Int32 ConId;
-        public Double MinTick;
-        public Int32 MdSizeMultiplier;
-        public String Multiplier;
-        public String OrderTypes;
         public String ValidExchanges;
-        public Int32 PriceMagnifier;
-        public Int32 UnderConId;
-        public String LongName;
-        public String PrimaryExch;
-        public String ContractMonth;
-        public String Industry;
-        public String Category;
-        public String Subcategory;
-        public String TimeZoneId;
-        public String TradingHours;
-        public String LiquidHours;
-        public String EvRule;
-        public Double EvMultiplier;
-        public List<TagValue> SecIdList;
-        public Int32 AggGroup;
-        public String UnderSymbol;
-        public String UnderSecType;
-        public String MarketRuleIds;
-        public String RealExpirationDate;
 
         /// <summary>
         /// Field order is the wire order of message version 8; fields that depend on the server
@@ -53,56 +29,50 @@ namespace IBProxyServer {
         /// </summary>
         protected override void onMakeByteArray(IBSession sess, List<Byte> ret) {
             IBParamsList.AddParameter(ret, ReqId); // INT:reqId
-            IBParamsList.AddParameter(ret, Symbol);
-            IBParamsList.AddParameter(ret, SecType);
-            IBParamsList.AddParameter(ret, Expiry);
-            IBParamsList.AddParameter(ret, Strike);
-            IBParamsList.AddParameter(ret, Right);
-            IBParamsList.AddParameter(ret, Exchange);
-            IBParamsList.AddParameter(ret, Currency);
-            IBParamsList.AddParameter(ret, LocalSymbol);
-            IBParamsList.AddParameter(ret, MarketName);
-            IBParamsList.AddParameter(ret, TradingClass);
-            IBParamsList.AddParameter(ret, ConId);
-            IBParamsList.AddParameter(ret, MinTick);
+            IBParamsList.AddParameter(ret, Symbol); // STRING:symbol
+            IBParamsList.AddParameter(ret, SecType); // STRING:secType
+            IBParamsList.AddParameter(ret, Expiry); // STRING:expiry
+            IBParamsList.AddParameter(ret, Strike); // DOUBLE:strike
+            IBParamsList.AddParameter(ret, Right); // STRING:right
+            IBParamsList.AddParameter(ret, Exchange); // STRING:exchange
+            IBParamsList.AddParameter(ret, Currency); // STRING:currency
+            IBParamsList.AddParameter(ret, LocalSymbol); // STRING:localSymbol
+            IBParamsList.AddParameter(ret, MarketName); // STRING:marketName
+            IBParamsList.AddParameter(ret, TradingClass); // STRING:tradingClass
+            IBParamsList.AddParameter(ret, 0); // INT:conId
+            IBParamsList.AddParameter(ret, 0); // DOUBLE:minTick
             if (sess.ServerVersion >= 110) {
-                IBParamsList.AddParameter(ret, MdSizeMultiplier);
+                IBParamsList.AddParameter(ret, 0); // INT:mdSizeMultiplier
             }
-            IBParamsList.AddParameter(ret, Multiplier);
-            IBParamsList.AddParameter(ret, OrderTypes);
-            IBParamsList.AddParameter(ret, ValidExchanges);
-            IBParamsList.AddParameter(ret, PriceMagnifier); // v2
-            IBParamsList.AddParameter(ret, UnderConId); // v4
-            IBParamsList.AddParameter(ret, LongName); // v5
-            IBParamsList.AddParameter(ret, PrimaryExch);
-            IBParamsList.AddParameter(ret, ContractMonth); // v6
-            IBParamsList.AddParameter(ret, Industry);
-            IBParamsList.AddParameter(ret, Category);
-            IBParamsList.AddParameter(ret, Subcategory);
-            IBParamsList.AddParameter(ret, TimeZoneId);
-            IBParamsList.AddParameter(ret, TradingHours);
-            IBParamsList.AddParameter(ret, LiquidHours);
-            IBParamsList.AddParameter(ret, EvRule); // v8
-            IBParamsList.AddParameter(ret, EvMultiplier);
-            // v7: the count goes before the tag/value pairs
-            int count = SecIdList == null ? 0 : SecIdList.Count;
-            IBParamsList.AddParameter(ret, count);
-            for (int i = 0; i < count; i++) {
-                IBParamsList.AddParameter(ret, SecIdList[i].Tag);
-                IBParamsList.AddParameter(ret, SecIdList[i].Value);
-            }
+            IBParamsList.AddParameter(ret, ""); // STRING:multiplier
+            IBParamsList.AddParameter(ret, ""); // STRING:orderTypes
+            IBParamsList.AddParameter(ret, ValidExchanges); // STRING:validExchanges
+            IBParamsList.AddParameter(ret, 0); // INT:priceMagnifier (v2)
+            IBParamsList.AddParameter(ret, 0); // INT:underConId (v4)
+            IBParamsList.AddParameter(ret, ""); // STRING:longName (v5)
+            IBParamsList.AddParameter(ret, ""); // STRING:primaryExch
+            IBParamsList.AddParameter(ret, ""); // STRING:contractMonth (v6)
+            IBParamsList.AddParameter(ret, ""); // STRING:industry
+            IBParamsList.AddParameter(ret, ""); // STRING:category
+            IBParamsList.AddParameter(ret, ""); // STRING:subcategory
+            IBParamsList.AddParameter(ret, ""); // STRING:timeZoneId
+            IBParamsList.AddParameter(ret, ""); // STRING:tradingHours
+            IBParamsList.AddParameter(ret, ""); // STRING:liquidHours
+            IBParamsList.AddParameter(ret, ""); // STRING:evRule (v8)
+            IBParamsList.AddParameter(ret, 0); // DOUBLE:evMultiplier
+            IBParamsList.AddParameter(ret, 0); // INT:secIdListCount (v7), no tag/value pairs follow
             if (sess.ServerVersion >= 121) {
-                IBParamsList.AddParameter(ret, AggGroup);
+                IBParamsList.AddParameter(ret, 0); // INT:aggGroup
             }
             if (sess.ServerVersion >= 122) {
-                IBParamsList.AddParameter(ret, UnderSymbol);
-                IBParamsList.AddParameter(ret, UnderSecType);
+                IBParamsList.AddParameter(ret, ""); // STRING:underSymbol
+                IBParamsList.AddParameter(ret, ""); // STRING:underSecType
             }
             if (sess.ServerVersion >= 126) {
-                IBParamsList.AddParameter(ret, MarketRuleIds);
+                IBParamsList.AddParameter(ret, ""); // STRING:marketRuleIds
             }
             if (sess.ServerVersion >= 134) {
-                IBParamsList.AddParameter(ret, RealExpirationDate);
+                IBParamsList.AddParameter(ret, ""); // STRING:realExpirationDate
             }
         }
         public override String ToString() {
@@ -119,31 +89,7 @@ namespace IBProxyServer {
             ret.Append(", LocalSymbol:"); ret.Append(LocalSymbol);
             ret.Append(", MarketName:"); ret.Append(MarketName);
             ret.Append(", TradingClass:"); ret.Append(TradingClass);
-            ret.Append(", ConId:"); ret.Append(ConId);
-            ret.Append(", MinTick:"); ret.Append(MinTick);
-            ret.Append(", MdSizeMultiplier:"); ret.Append(MdSizeMultiplier);
-            ret.Append(", Multiplier:"); ret.Append(Multiplier);
-            ret.Append(", OrderTypes:"); ret.Append(OrderTypes);
             ret.Append(", ValidExchanges:"); ret.Append(ValidExchanges);
-            ret.Append(", PriceMagnifier:"); ret.Append(PriceMagnifier);
-            ret.Append(", UnderConId:"); ret.Append(UnderConId);
-            ret.Append(", LongName:"); ret.Append(LongName);
-            ret.Append(", PrimaryExch:"); ret.Append(PrimaryExch);
-            ret.Append(", ContractMonth:"); ret.Append(ContractMonth);
-            ret.Append(", Industry:"); ret.Append(Industry);
-            ret.Append(", Category:"); ret.Append(Category);
-            ret.Append(", Subcategory:"); ret.Append(Subcategory);
-            ret.Append(", TimeZoneId:"); ret.Append(TimeZoneId);
-            ret.Append(", TradingHours:"); ret.Append(TradingHours);
-            ret.Append(", LiquidHours:"); ret.Append(LiquidHours);
-            ret.Append(", EvRule:"); ret.Append(EvRule);
-            ret.Append(", EvMultiplier:"); ret.Append(EvMultiplier);
-            ret.Append(", SecIdList:"); ret.Append(TagValue.ArrToString(SecIdList));
-            ret.Append(", AggGroup:"); ret.Append(AggGroup);
-            ret.Append(", UnderSymbol:"); ret.Append(UnderSymbol);
-            ret.Append(", UnderSecType:"); ret.Append(UnderSecType);
-            ret.Append(", MarketRuleIds:"); ret.Append(MarketRuleIds);
-            ret.Append(", RealExpirationDate:"); ret.Append(RealExpirationDate);
             return ret.ToString();
         }
     }

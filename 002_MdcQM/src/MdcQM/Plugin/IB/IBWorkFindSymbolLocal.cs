@@ -74,7 +74,6 @@ namespace MdcQM.Plugin.IB
                             srm.Currency = commodity.Currency;
                             srm.LocalSymbol = commodity.Code;
                             srm.MarketName = commodity.Name;
-                            srm.LongName = commodity.Name;
                             srm.TradingClass = commodity.Code;
                             srm.ValidExchanges = commodity.Exchange;
                             Session_.Send(srm);

@@ -8,7 +8,6 @@ using MdcQM.Core;
 
 using static MdcQM.LogCenter;
 
-
 namespace MdcQM.Plugin.IB
 {
     /// <summary>
