@@ -26,7 +26,7 @@ namespace MdcQM.Tests
         public frmMain Main;
         private readonly Thread ui;
 
-        public AppHost(bool mdc = true, bool ib = true, bool dde = true, bool autoRun = true)
+        public AppHost(bool mdc = true, bool ib = true, bool dde = true, bool autoRun = true, string extra = "")
         {
             Directory.CreateDirectory(Dir);
             DataFile = Path.Combine(Dir, "data.txt");
@@ -38,7 +38,7 @@ namespace MdcQM.Tests
                 (mdc ? "<MDC><Key>MDC</Key><Alias>遠端</Alias><AutoRun>" + auto + "</AutoRun><IPPort>localhost:9000</IPPort><ID>demo</ID><Password>demo123</Password></MDC>" : "") +
                 (ib ? "<IB><Key>IB</Key><Alias>IB</Alias><AutoRun>" + auto + "</AutoRun><Port>" + IBPort + "</Port></IB>" : "") +
                 (dde ? "<DDE><Key>DDE</Key><Alias>DDE</Alias><AutoRun>" + auto + "</AutoRun><Service>MDC</Service></DDE>" : "") +
-                "</Plugins></Main></profile>");
+                extra + "</Plugins></Main></profile>");
             LogCenter.Log = new LogCenter(Dir);
             ProfileCenter.Profile = new ProfileCenter(ProfilePath);
             var shown = new ManualResetEvent(false);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace MdcQM.Tests
@@ -115,6 +116,37 @@ namespace MdcQM.Tests
                 dde.Send("UNADVISE Basic.PreClosePrice", "OK");
                 AppHost.WaitUntil(() => Logged("MDC", LogCenter.LogState.Information).Any(d => d.StartsWith("同意DDE的L1解訂閱")), "MDC unsubscribed");
                 Assert.Single(Logged("MDC", LogCenter.LogState.Information), d => d.StartsWith("同意DDE的L1訂閱"));
+            }
+        }
+
+        [Fact]
+        public void TwoClientsShareAnItemUntilTheLastOneLeaves()
+        {
+            using (var app = new AppHost(ib: false))
+            using (var first = new Client(app, "TWSE.2330"))
+            using (var second = new Client(app, "TWSE.2330"))
+            {
+                first.Send("ADVISE Deal.LastPrice", "OK");
+                first.Expect("DATA TWSE.2330 Deal.LastPrice 788");
+                second.Send("ADVISE Deal.LastPrice", "OK");
+                second.Expect("DATA TWSE.2330 Deal.LastPrice 788");
+                first.Send("UNADVISE Deal.LastPrice", "OK");
+                app.Append("Q,TWSE,2330,LastPrice=790");
+                second.Expect("DATA TWSE.2330 Deal.LastPrice 790");
+                second.Send("UNADVISE Deal.LastPrice", "OK");
+                AppHost.WaitUntil(() => Logged("MDC", LogCenter.LogState.Information).Any(d => d.StartsWith("同意DDE的L1解訂閱")), "MDC unsubscribed");
+            }
+        }
+
+        [Fact]
+        public void ServiceNameAlreadyInUseEndsInStartFail()
+        {
+            using (var app = new AppHost(mdc: false, ib: false, extra: "<DDE><Key>DDE2</Key><AutoRun>True</AutoRun><Service>MDC</Service></DDE>"))
+            {
+                var states = new Func<ProxyState[]>(() => new[] { app.Plugin("DDE").ProxyState, app.Plugin("DDE2").ProxyState });
+                AppHost.WaitUntil(() => !states().Contains(ProxyState.Starting), "both DDE plugins done starting");
+                Thread.Sleep(500);
+                Assert.Equal(new[] { ProxyState.StartFail, ProxyState.Started }, states().OrderBy(s => s).ToArray());
             }
         }
     }

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using IBProxyServer.Tests;
 using MdcQM.Plugin.MDC;
 using Xunit;
@@ -170,6 +173,39 @@ namespace MdcQM.Tests
                 Send(c, request);
                 Quiet(c);
                 Assert.Empty(app.Plugin("IB").SnapWorks());
+            }
+        }
+
+        [Fact]
+        public void StartBringsEachChartDictionaryUpToTheLocalRows()
+        {
+            string a = "TXF;F;TAIFEX;A;0;Interactive Brokers;0;0", b = "MXF;F;TAIFEX;B;0;Interactive Brokers;0;0", old = b.Replace(";B;", ";old;");
+            string local = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "IB");
+            string root = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            string[] charts = { Path.Combine(root, "TS Support\\MultiCharts64"), Path.Combine(root, "TS Support\\MultiCharts") };
+            Func<string, string> file = dir => Path.Combine(dir, "Databases\\Dictionary.ucs2.csv");
+            try
+            {
+                Directory.CreateDirectory(local);
+                File.WriteAllLines(Path.Combine(local, "Dictionary.dat"), new[] { a, b });
+                Array.ForEach(charts, dir => Directory.CreateDirectory(dir));
+                // the 64-bit dictionary holds a already and an older b; the 32-bit one neither
+                File.WriteAllLines(file(charts[0]), new[] { a, old }, Encoding.Unicode);
+                File.WriteAllLines(file(charts[1]), new[] { "Dictionary;3;24;1;" }, Encoding.Unicode);
+                using (var app = new AppHost(mdc: false, dde: false))
+                    AppHost.WaitUntil(() => app.Plugin("IB").ProxyState == ProxyState.Started, "IB started");
+                foreach (string dir in charts)
+                {
+                    string[] rows = File.ReadAllLines(file(dir));
+                    Assert.Contains(a, rows);
+                    Assert.Contains(b, rows);
+                    Assert.DoesNotContain(old, rows);
+                }
+            }
+            finally
+            {
+                Directory.Delete(local, true);
+                Array.ForEach(charts, dir => Directory.Delete(dir, true));
             }
         }
     }

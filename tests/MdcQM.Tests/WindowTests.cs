@@ -92,28 +92,37 @@ namespace MdcQM.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void SetupWindowKeepsIBPortOnOKOnly(bool ok)
+        [InlineData("IB", true)]
+        [InlineData("IB", false)]
+        [InlineData("DDE", true)]
+        [InlineData("MDC", true)]
+        public void SetupWindowKeepsKeyAndIBPortOnOKOnly(string key, bool ok)
         {
             string path;
             int port;
-            using (var app = new AppHost(mdc: false, dde: false, autoRun: false))
+            using (var app = new AppHost(mdc: key == "MDC", ib: key == "IB", dde: key == "DDE", autoRun: false))
             {
                 path = app.ProfilePath;
                 port = app.IBPort;
-                Assert.True(Select(app, "IB")[1]);
+                var plugin = app.Plugin(key);
+                Assert.True(Select(app, key)[1]);
                 app.Main.BeginInvoke(new Action(() => Menu(app, "mnuPluginsSetup").PerformClick()));
                 var dlg = Open<frmSetupBase>(app);
                 dlg.Invoke(new Action(() =>
                 {
-                    F<NumericUpDown>(F<UCSetupBase>(dlg, "Setup"), "numPort").Value = port + 1;
+                    var setup = F<UCSetupBase>(dlg, "Setup");
+                    F<TextBox>(setup, "txtUKey").Text = key + "2";
+                    if (key == "IB")
+                        F<NumericUpDown>(setup, "numPort").Value = port + 1;
                     F<Button>(dlg, ok ? "btnOK" : "btnCancel").PerformClick();
                 }));
                 AppHost.WaitUntil(() => app.Ui(() => !Application.OpenForms.OfType<frmSetupBase>().Any()), "the setup window closed");
-                Assert.Equal(ok ? port + 1 : port, (int)((ProfileCenter.IBProfile)app.Plugin("IB").PluginSet).Port);
+                Assert.Equal(ok ? key + "2" : key, plugin.UKey);
             }
-            Assert.Equal(ok ? port + 1 : port, (int)((ProfileCenter.IBProfile)new ProfileCenter(path).Main.Plugins["IB"]).Port);
+            var saved = new ProfileCenter(path).Main.Plugins.Values.Single();
+            Assert.Equal(ok ? key + "2" : key, saved.Key);
+            if (key == "IB")
+                Assert.Equal(ok ? port + 1 : port, (int)((ProfileCenter.IBProfile)saved).Port);
         }
 
         [Fact]

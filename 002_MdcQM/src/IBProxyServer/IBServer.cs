@@ -92,7 +92,8 @@ namespace IBProxyServer
 
     public void Stop()
     {
-      if (background_ == null)
+      // listener_ is null once stopped, so a second Stop does nothing.
+      if (background_ == null || listener_ == null)
         return;
 
       // The thread is aborted first, then the listener is stopped; setting listener_ to null makes
@@ -141,9 +142,16 @@ namespace IBProxyServer
           IBServer me = (IBServer)ar.AsyncState;
           if (me.listener_ != null)
           {
-            TcpClient client = me.listener_.EndAcceptTcpClient(ar);
-            if (client.Connected) { me.sessionJoin(client); }
-            me.DoListen_();
+            try
+            {
+              TcpClient client = me.listener_.EndAcceptTcpClient(ar);
+              if (client.Connected) { me.sessionJoin(client); }
+            }
+            finally
+            {
+              // A client that fails to join must not stop the accepting of the next ones.
+              me.DoListen_();
+            }
           }
         }
       }
@@ -199,8 +207,8 @@ namespace IBProxyServer
           if (dtParts[2] == "UTC")
             isUtcTime = true;
       }
-      // When parsing fails the result is still converted to UTC.
-      if (isUtcTime == false)
+      // When parsing fails the result stays DateTime.MinValue.
+      if (isUtcTime == false && retDt != DateTime.MinValue)
         retDt = retDt.ToUniversalTime();
 
       return retDt;

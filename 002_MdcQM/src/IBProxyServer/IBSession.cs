@@ -119,8 +119,8 @@ namespace IBProxyServer
                         }
                     }
                 }
+                Console.WriteLine("");
             }
-            Console.WriteLine("");
         }
 
         public void Send(byte[] array)
@@ -432,6 +432,10 @@ namespace IBProxyServer
                 string errmsg = string.Format("Session:{0} ProcessCRMessage({1}) fail! {2}", SessionId, crm, e.Message);
                 Console.Error.WriteLine(errmsg);
                 parent_.onErrorLog(errmsg);
+                // The legacy protocol has no message length, so the unread fields cannot be skipped
+                // and the session ends.
+                if (!IsV100)
+                    throw;
             }
             return false;
         }

@@ -145,12 +145,14 @@ namespace MdcQM
 
     public event LogEventHandler Add;
     /// <summary>
-    /// Clearing running first makes later Append calls return, so nothing is queued after the final
-    /// flush. Waits up to 10 seconds for the writer before closing the file.
+    /// Clearing running first, under the queue's lock, makes later Append calls queue nothing, so
+    /// nothing is queued after the final flush. Waits up to 10 seconds for the writer before
+    /// closing the file.
     /// </summary>
     public void Stop()
     {
-      running = false;
+      lock (WaitWriteItems)
+        running = false;
 
       evtExit.Set();
       threadWrite.Join(10000);
@@ -174,7 +176,8 @@ namespace MdcQM
 
       lock (WaitWriteItems)
       {
-        WaitWriteItems.Enqueue(item);
+        if (running)
+          WaitWriteItems.Enqueue(item);
       }
 
       // The handler is copied to a local so it cannot turn null between the check and the call; it

@@ -239,7 +239,8 @@ namespace MdcQM
                     {
                         buf.Append(rand.Next(255).ToString("X"));
                     }
-                    byte[] des_data = DESEncrypt(buf.ToString());
+                    // 以 Windows 使用者的 DPAPI 加密, 金鑰不在程式中
+                    byte[] des_data = ProtectedData.Protect(Encoding.UTF8.GetBytes(buf.ToString()), null, DataProtectionScope.CurrentUser);
 
                     return System.Convert.ToBase64String(des_data);
                 }
@@ -265,7 +266,16 @@ namespace MdcQM
                     // 將 Base64 的資料轉成 byte[]
                     byte[] des_data = System.Convert.FromBase64String(base64);
                     // 對 byte[] 解密回到資料
-                    string decrypt = DESDecrypt(des_data);
+                    string decrypt;
+                    try
+                    {
+                        decrypt = Encoding.UTF8.GetString(ProtectedData.Unprotect(des_data, null, DataProtectionScope.CurrentUser));
+                    }
+                    catch (CryptographicException)
+                    {
+                        // 舊版設定檔的 DES 加密資料, 下次儲存時改以 DPAPI 加密
+                        decrypt = DESDecrypt(des_data);
+                    }
                     if (!string.IsNullOrEmpty(decrypt))
                     {
                         // 檢查一下該登入資料是不是這一台電腦做出來的

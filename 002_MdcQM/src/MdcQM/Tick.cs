@@ -22,9 +22,9 @@ namespace MdcQM {
     /// </summary>
     /// <returns></returns>
     public override string ToString() {
-      // Writes Time, Price and Volume separated by commas. A comma decimal separator from the
-      // current culture would split Price in two.
-      return string.Format("{0},{1},{2}",
+      // Writes Time, Price and Volume separated by commas. Price always uses a decimal point, so a
+      // comma decimal separator from the current culture cannot split it in two.
+      return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2}",
         this.Time.ToString("yyyy/MM/dd HH:mm:ss.fff"),
         Price,
         Volume

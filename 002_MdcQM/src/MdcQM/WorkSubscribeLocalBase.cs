@@ -95,24 +95,28 @@ namespace MdcQM
             {
                 try
                 {
-                    // A newly joined item first gets the latest quote, so it need not wait for the
-                    // next update.
-                    if (LastQuot != null)
-                    {
-                        item.Process(LastQuot);
-                    }
-
                     lock (Items)
                     {
-                        // Dictionary.Add throws on a duplicate UniqueKey; the empty catch swallows
-                        // it and the count is returned unchanged.
+                        // Dictionary.Add throws on a duplicate UniqueKey; the catch logs it and
+                        // the count is returned unchanged.
                         Items.Add(item.UniqueKey, item);
                     }
                     WriteLog(LogCenter.LogState.Information,
                         string.Format("合併L{0}訂閱, 商品 {1}, 合計{2}個任務參考",
                             Level, SymbolKey, Items.Count));
+
+                    // A newly joined item first gets the latest quote, so it need not wait for the
+                    // next update; it has joined already, even if this throws.
+                    if (LastQuot != null)
+                    {
+                        item.Process(LastQuot);
+                    }
                 }
-                catch { }
+                catch (System.Exception ex)
+                {
+                    WriteLog(LogCenter.LogState.Error,
+                        string.Format("合併L{0}訂閱失敗, 商品 {1}, 原因:{2}", Level, SymbolKey, ex.Message));
+                }
                 return Items.Count;
             }
         }

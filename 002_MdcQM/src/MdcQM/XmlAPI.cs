@@ -53,15 +53,14 @@ namespace MdcQM
         }
 
         /// <summary>
-        /// The full form uses the 12-hour "hh" with no AM/PM marker, so 15:00 is written as
-        /// "03:00:00".
+        /// The full form uses the 24-hour "HH", so 15:00 is written as "15:00:00".
         /// </summary>
         public static XmlNode CreateNode(XmlDocument xdoc, string elementName, System.DateTime dTime, bool bJustDate)
         {
             if (bJustDate)
                 return CreateNode(xdoc, elementName, dTime.ToString("yyyy/MM/dd"));
             else
-                return CreateNode(xdoc, elementName, dTime.ToString("yyyy/MM/dd hh:mm:ss"));
+                return CreateNode(xdoc, elementName, dTime.ToString("yyyy/MM/dd HH:mm:ss"));
         }
 
         public static bool Read(XmlNode node, string elementName, ref bool retBool)
@@ -132,13 +131,12 @@ namespace MdcQM
 
         public static void Read(XmlNode node, string elementName, ref int retInt, int defaultInt)
         {
-            // If the element exists but fails to parse, TryParse writes 0 over the default, so
-            // retInt becomes 0 rather than defaultInt.
+            // If the element exists but fails to parse, retInt keeps defaultInt.
             retInt = defaultInt;
             XmlNode n = node.SelectSingleNode(elementName);
-            if (n != null)
+            if (n != null && !int.TryParse(n.InnerText, out retInt))
             {
-                int.TryParse(n.InnerText, out retInt);
+                retInt = defaultInt;
             }
         }
 
@@ -154,12 +152,12 @@ namespace MdcQM
 
         public static void Read(XmlNode node, string elementName, ref ushort retushort, ushort defaultushort)
         {
-            // As with int, unparsable text gives 0, not defaultushort.
+            // As with int, unparsable text keeps defaultushort.
             retushort = defaultushort;
             XmlNode n = node.SelectSingleNode(elementName);
-            if (n != null)
+            if (n != null && !ushort.TryParse(n.InnerText, out retushort))
             {
-                ushort.TryParse(n.InnerText, out retushort);
+                retushort = defaultushort;
             }
         }
 

@@ -74,7 +74,14 @@ namespace MdcQM
             {
                 if (item.PluginSet.AutoRun)
                 {
-                    item.Start();
+                    try
+                    {
+                        item.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog(LogCenter.LogState.Error, string.Format("自動啟動 {0} 服務失敗! 原因:{1}", item.UKey, ex.Message));
+                    }
                     continue;
                 }
             }
@@ -104,7 +111,16 @@ namespace MdcQM
             // Every plugin is stopped on close. Stop also leaves each plugin's AutoRun flag
             // untouched, so the same set starts again on the next launch.
             foreach (var item in Plugins)
-                item.Stop();
+            {
+                try
+                {
+                    item.Stop();
+                }
+                catch (Exception ex)
+                {
+                    WriteLog(LogCenter.LogState.Error, string.Format("中止 {0} 服務失敗! 原因:{1}", item.UKey, ex.Message));
+                }
+            }
             
             // The handler is removed so the shared log does not keep calling into a disposed form.
             LogCenter.Log.Add -= new LogCenter.LogEventHandler(UILogAdd);

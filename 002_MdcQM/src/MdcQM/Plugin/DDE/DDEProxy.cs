@@ -480,6 +480,8 @@ namespace MdcQM.Plugin.DDE
         private Dictionary<string, WorkSubscribeLocalBase> SubscribeTables = new Dictionary<string,WorkSubscribeLocalBase>();
         // 要求的訂閱項目
         private Dictionary<string, WorkSubscribeLocalBase.SubItemBase> SubscribeSubItems = new Dictionary<string, WorkSubscribeLocalBase.SubItemBase>();
+        // 共用同一訂閱項目的其他對話數
+        private Dictionary<string, int> SubscribeShares = new Dictionary<string, int>();
 
         // 回應快取
         private Dictionary<string, byte[]> RequestCache_ = new Dictionary<string, byte[]>();
@@ -570,8 +572,7 @@ namespace MdcQM.Plugin.DDE
 
             //# DDE 服務建構
             DDEServer adviseDDEServer = null;
-            // If Register fails, the error state is set. The loop below still runs, and its errors
-            // are swallowed by the empty catch.
+            // If Register fails, the error state is set and the thread ends without the loop.
             try
             {                
                 // The server forwards the NDde callbacks to this proxy's OnStartAdvise,
@@ -585,6 +586,8 @@ namespace MdcQM.Plugin.DDE
             {
                 //#
                 SetState(ProxyState.StartFail, LogState.Error, string.Format("啟動服務失敗! 原因:{0}", ex.Message));
+                adviseDDEServer?.Dispose();
+                return;
             }
 
             //#
@@ -641,21 +644,30 @@ namespace MdcQM.Plugin.DDE
                         }
 
                         //# Advise DDE
-                        adviseDDEServer.Advise(QI.Topic, QI.Item);
+                        try
+                        {
+                            adviseDDEServer.Advise(QI.Topic, QI.Item);
+                        }
+                        catch (Exception ex)
+                        {
+                            WriteLog(LogState.Error, string.Format("DDE::Advise 失敗! Topic='{0}', Item='{1}', 原因:{2}", QI.Topic, QI.Item, ex.Message));
+                        }
 
 
                     } //# 解佇列 =>while (_Queues.Count > 0);
 
                 } // # DDE Advise Loop => while (boolExit);
-
-                //# 解除 DDE server
-                adviseDDEServer.Unregister();
-                // The server is released on the advise thread, the same thread that registered it.
-                adviseDDEServer.Dispose();
             }
             catch
             {
                 // 忽略
+            }
+            finally
+            {
+                //# 解除 DDE server
+                adviseDDEServer.Unregister();
+                // The server is released on the advise thread, the same thread that registered it.
+                adviseDDEServer.Dispose();
             }
 
             // #
@@ -686,6 +698,7 @@ namespace MdcQM.Plugin.DDE
                     this.SubscribeTables = new Dictionary<string,WorkSubscribeLocalBase>();
                     // 初使化項目
                     this.SubscribeSubItems = new Dictionary<string, WorkSubscribeLocalBase.SubItemBase>();
+                    this.SubscribeShares = new Dictionary<string, int>();
 
                     // Advise DDE Thread
                     _AdviseThread = new Thread(AdviseDDEThread);
@@ -753,8 +766,8 @@ namespace MdcQM.Plugin.DDE
                         }
                         else
                         {
-                            // The thread did not finish in time, so it is aborted. In that case
-                            // the server may not have been unregistered.
+                            // The thread did not finish in time, so it is aborted. Its finally
+                            // block still unregisters the server.
                             _AdviseThread.Abort();
                             // 等待中止完成
                             SetState(ProxyState.Stoped, LogState.Information, "結束服務失敗,強制結束");
@@ -781,6 +794,7 @@ namespace MdcQM.Plugin.DDE
                         this.SubscribeTables.Clear();
                         // After a stop, later OnStopAdvise calls find nothing to remove.
                         this.SubscribeSubItems.Clear();
+                        this.SubscribeShares.Clear();
                                                 
                     }
                     catch (Exception ex)
@@ -914,6 +928,7 @@ namespace MdcQM.Plugin.DDE
 
             // Modal. The call returns only when the setup window is closed.
             frm.ShowDialog(owner);
+            frm.Dispose();
         }
 
         // 設定資料
@@ -1032,6 +1047,10 @@ namespace MdcQM.Plugin.DDE
                                     // The table lock is taken before the sub-item lock, the same
                                     // order OnStopAdvise uses. Keeping that order avoids a
                                     // deadlock between the two.
+                                    if (ShareSubItem(conversation.Topic, item))
+                                    {
+                                        return true;
+                                    }
                                     if (this.SubscribeTables.TryGetValue(symKey, out tb))
                                     {
                                         // 訂閱項目個體
@@ -1100,6 +1119,10 @@ namespace MdcQM.Plugin.DDE
                                 // 訂閱表格
                                 lock (this.SubscribeTables)
                                 {
+                                    if (ShareSubItem(conversation.Topic, item))
+                                    {
+                                        return true;
+                                    }
                                     if (this.SubscribeTables.TryGetValue(symKey, out tb))
                                     {
                                         // 訂閱項目個體
@@ -1161,6 +1184,26 @@ namespace MdcQM.Plugin.DDE
 
         } //# end OnStartAdvise
 
+        // 同一 Topic/Item 已由其他對話訂閱時, 共用該訂閱項目 (DDE Advise 會送給每個對話), 並送出目前的值
+        // 呼叫者須持有 SubscribeTables 鎖
+        private bool ShareSubItem(string topic, string item)
+        {
+            string subKey = DDEWorkSubscribeL1Local.MakeUniqueKey(topic, item);
+            if (!this.SubscribeSubItems.ContainsKey(subKey))
+            {
+                return false;
+            }
+            int shares;
+            this.SubscribeShares.TryGetValue(subKey, out shares);
+            this.SubscribeShares[subKey] = shares + 1;
+            byte[] datas = RequestCacheGet(topic, item);
+            if (datas != null)
+            {
+                QueueAdd(topic, item, datas);
+            }
+            return true;
+        }
+
         // StopAdvise 處理
         public void OnStopAdvise(DdemlConversation conversation, string item)
         {
@@ -1184,6 +1227,15 @@ namespace MdcQM.Plugin.DDE
                 // 訂閱表格
                 lock (this.SubscribeTables)
                 {
+                    // 還有其他對話共用時, 只減少共用數
+                    int shares;
+                    if (this.SubscribeShares.TryGetValue(subKey, out shares))
+                    {
+                        if (shares > 1) this.SubscribeShares[subKey] = shares - 1;
+                        else this.SubscribeShares.Remove(subKey);
+                        return;
+                    }
+
                     // 要移除的 Item
                     WorkSubscribeLocalBase.SubItemBase subItem = null;
 

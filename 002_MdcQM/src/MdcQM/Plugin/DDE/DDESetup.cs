@@ -33,6 +33,7 @@ namespace MdcQM.Plugin.DDE {
             Boolean ret = true;
             if (ret) {
                 // Save
+                Profile.Key = txtUKey.Text;
                 Profile.Service = txtService.Text;
             }
             return ret;

@@ -131,9 +131,9 @@ namespace MdcQM.Plugin.IB
                 Regs.Add(new KeyValuePair<string,string>("UseServerTimestamps", "1"));
 
                 // Both the 64-bit and 32-bit MultiCharts keys are patched; a missing key opens as
-                // null and is skipped.
-                RegistryKey Regkey64 = Registry.CurrentUser.OpenSubKey("Software\\TS Support\\MultiCharts64\\Datafeeds\\tsIBDataFeed", true);
-                RegistryKey Regkey32 = Registry.CurrentUser.OpenSubKey("Software\\TS Support\\MultiCharts\\Datafeeds\\tsIBDataFeed", true);
+                // null and is skipped. Both are closed when the try block ends.
+                using RegistryKey Regkey64 = Registry.CurrentUser.OpenSubKey("Software\\TS Support\\MultiCharts64\\Datafeeds\\tsIBDataFeed", true);
+                using RegistryKey Regkey32 = Registry.CurrentUser.OpenSubKey("Software\\TS Support\\MultiCharts\\Datafeeds\\tsIBDataFeed", true);
                 foreach (KeyValuePair<string, string> reg in Regs) {
                     if (Regkey64 != null) {
                         // A missing value reads back as an empty string, which differs from every
@@ -190,6 +190,8 @@ namespace MdcQM.Plugin.IB
                             string fileDictionary = Path.Combine(checkdir, @"Databases\Dictionary.ucs2.csv");
                             if (File.Exists(fileDictionary)) {
                                 int canws = 0;
+                                // Each chart directory is compared with its own copy of the local rows.
+                                Dictionary<string, string> pending = new Dictionary<string, string>(dicts_dic);
                                 // Read with encoding detection and written back as UTF-16, the
                                 // format the file name implies.
                                 string[] checkdict = File.ReadAllLines(fileDictionary);
@@ -202,9 +204,9 @@ namespace MdcQM.Plugin.IB
                                         if (sp[sp.Length - 3] == "Interactive Brokers") {
                                             string t = string.Format("{0}\t{1}", sp[2], sp[0]);
                                             string ncheck;
-                                            if (dicts_dic.TryGetValue(t, out ncheck)) {
+                                            if (pending.TryGetValue(t, out ncheck)) {
                                                 // A differing IB row is dropped and counted; its
-                                                // replacement stays in dicts_dic and is appended
+                                                // replacement stays in pending and is appended
                                                 // below.
                                                 if (ncheck != checkrow) {
                                                     canws++;
@@ -213,7 +215,7 @@ namespace MdcQM.Plugin.IB
                                                     // An identical row is kept and removed from the
                                                     // pending set, so a fully matching file is never
                                                     // rewritten.
-                                                    dicts_dic.Remove(t);
+                                                    pending.Remove(t);
                                                 }
                                             } else {
                                                 checkdictwrite.Add(checkrow);
@@ -227,8 +229,8 @@ namespace MdcQM.Plugin.IB
                                 }
                                 // Rewrites when a row changed or a local row was missing; the
                                 // logged count covers only the changed rows, not the added ones.
-                                if (canws + dicts_dic.Count > 0) {
-                                    foreach (KeyValuePair<string, string> ds in dicts_dic) {
+                                if (canws + pending.Count > 0) {
+                                    foreach (KeyValuePair<string, string> ds in pending) {
                                         checkdictwrite.Add(ds.Value);
                                     }
                                     File.WriteAllLines(fileDictionary, checkdictwrite.ToArray(), Encoding.Unicode);
@@ -530,6 +532,7 @@ namespace MdcQM.Plugin.IB
             frmSetupBase Dlg = new frmSetupBase();
             Dlg.SetupPluginSet(Profile, this);
             Dlg.ShowDialog(owner);
+            Dlg.Dispose();
         }
 
         /// <summary>

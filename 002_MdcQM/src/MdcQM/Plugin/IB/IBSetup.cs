@@ -45,8 +45,7 @@ namespace MdcQM.Plugin.IB
 
             if (ok)
             {
-                // Only the port is written back; IsModity reports a changed key, but nothing here
-                // saves it.
+                Profile.Key = txtUKey.Text;
                 Profile.Port = (ushort)numPort.Value;
             }
 

@@ -506,6 +506,7 @@ namespace MdcQM.Plugin.MDC
             var frm = new frmSetupBase();
             frm.SetupPluginSet(Profile, this);
             frm.ShowDialog(owner);
+            frm.Dispose();
         }
 
         ProfileCenter.PluginBaseSet IProxy.PluginSet
@@ -683,6 +684,8 @@ namespace MdcQM.Plugin.MDC
                     {
                         lock (qc.Works)
                         {
+                            // Kept for a work that joins later, which gets it at once.
+                            qc.Quotation = Quotation;
                             foreach (var work in qc.Works.Values)
                             {
                                 work.Response(Quotation);

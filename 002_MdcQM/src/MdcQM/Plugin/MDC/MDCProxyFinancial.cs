@@ -48,8 +48,8 @@ namespace MdcQM.Plugin.MDC
 
             private Dictionary<string, Commodity> Commoditys_;
             /// <summary>
-            /// An object boxed from the number 1 is only used as a lock; the commodity code locks
-            /// the dictionary itself instead.
+            /// An object boxed from the number 1, used as the lock for Commoditys_, whose table is
+            /// replaced by each commodity response.
             /// </summary>
             private object CommLock = 1;
 
@@ -114,7 +114,8 @@ namespace MdcQM.Plugin.MDC
                             
                         }
                     }
-                    Commoditys_ = newCC;
+                    lock (CommLock)
+                        Commoditys_ = newCC;
                 }
             }
 
@@ -128,7 +129,7 @@ namespace MdcQM.Plugin.MDC
                         {
                             try
                             {
-                                lock (Commoditys_)
+                                lock (CommLock)
                                     Commoditys_.Add(string.Format("{0}\t{1}", Commodity.ExchangeAbbr, Commodity.Code), FromMDC(Commodity));
                             }
                             catch { }
@@ -145,7 +146,7 @@ namespace MdcQM.Plugin.MDC
                         {
                             try
                             {
-                                lock (Commoditys_)
+                                lock (CommLock)
                                     Commoditys_.Remove(string.Format("{0}\t{1}", Commodity.ExchangeAbbr, Commodity.Code));
                             }
                             catch { }
@@ -187,7 +188,7 @@ namespace MdcQM.Plugin.MDC
                     {
                         WriteLog(LogState.Information, string.Format("儲存快取商品資訊, 共計 {0} 筆", Commoditys_.Count));
                         List<string> lines = new List<string>(Commoditys_.Count);
-                        lock (Commoditys_)
+                        lock (CommLock)
                         {
                             foreach (var comm in Commoditys_)
                             {
@@ -258,7 +259,7 @@ namespace MdcQM.Plugin.MDC
                 {
                     string exch = ExchMC2MDC(Exchange);
                     List<Commodity> list = new List<Commodity>();
-                    lock (Commoditys_)
+                    lock (CommLock)
                     {
                         foreach (Commodity comm in Commoditys_.Values)
                         {

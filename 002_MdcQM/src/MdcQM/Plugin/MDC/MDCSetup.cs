@@ -32,6 +32,7 @@ namespace MdcQM.Plugin.MDC
 
         public override bool IsVerify()
         {
+            Profile.Key = txtUKey.Text;
             Profile.IPPort = txtIPPort.Text;
             Profile.ID = txtID.Text;
             Profile.Password = txtPassword.Text;
