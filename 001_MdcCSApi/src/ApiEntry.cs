@@ -379,11 +379,11 @@ namespace MdcCSApi
                     int dd = yyyymmdd % 100;
 
                     int hh = hhmmssfff / 10000000;
-                    int mss = (hhmmssfff / 100000) % 100;
+                    int mi = (hhmmssfff / 100000) % 100;
                     int ss = (hhmmssfff / 1000) % 100;
                     int fff = hhmmssfff % 1000;
 
-                    return new DateTime(yyyy, mm, dd, hh, mss, ss, fff);
+                    return new DateTime(yyyy, mm, dd, hh, mi, ss, fff);
                 }
                 catch { }
             }

@@ -147,7 +147,7 @@ namespace MdcQM
                     case 258:   // WaitTimeout
                         // request next
                         Listener.Heartbeat();
-                        List<WorkItemBase> ws_retails = new List<WorkItemBase>(Works_.Capacity);
+                        List<WorkItemBase> ws_retained = new List<WorkItemBase>(Works_.Capacity);
                         ws_actived.Clear();
 
                         // Items reach Remove during one pass and are dropped at the next, so a
@@ -163,10 +163,10 @@ namespace MdcQM
                                 }
                                 if (x.State != WorkState.Remove)
                                 {
-                                    ws_retails.Add(x);
+                                    ws_retained.Add(x);
                                 }
                             }
-                            Works_ = ws_retails;
+                            Works_ = ws_retained;
                         }
 
                         // Items are worked outside the lock, so HaWorking can call Add or Raise

@@ -91,17 +91,17 @@ namespace MdcQM
     {
       int idx;
       WaitHandle[] evts = new WaitHandle[] { evtExit };
-      bool loopExit = true;
+      bool loopRunning = true;
       List<LogItem> Items;
 
-      while (loopExit)
+      while (loopRunning)
       {
         // Wakes every 2.5 seconds to write out queued items in one batch; a signal on the exit
         // event ends the loop.
         idx = WaitHandle.WaitAny(evts, 2500);
         if (idx == 0)
         {
-          loopExit = false;
+          loopRunning = false;
           break;
         }
         if (idx == WaitHandle.WaitTimeout)

@@ -240,9 +240,9 @@ namespace MdcQM
                         buf.Append(rand.Next(255).ToString("X"));
                     }
                     // 以 Windows 使用者的 DPAPI 加密, 金鑰不在程式中
-                    byte[] des_data = ProtectedData.Protect(Encoding.UTF8.GetBytes(buf.ToString()), null, DataProtectionScope.CurrentUser);
+                    byte[] encrypted_data = ProtectedData.Protect(Encoding.UTF8.GetBytes(buf.ToString()), null, DataProtectionScope.CurrentUser);
 
-                    return System.Convert.ToBase64String(des_data);
+                    return System.Convert.ToBase64String(encrypted_data);
                 }
             }
             catch
@@ -264,17 +264,17 @@ namespace MdcQM
                 if (!string.IsNullOrEmpty(base64))
                 {
                     // 將 Base64 的資料轉成 byte[]
-                    byte[] des_data = System.Convert.FromBase64String(base64);
+                    byte[] encrypted_data = System.Convert.FromBase64String(base64);
                     // 對 byte[] 解密回到資料
                     string decrypt;
                     try
                     {
-                        decrypt = Encoding.UTF8.GetString(ProtectedData.Unprotect(des_data, null, DataProtectionScope.CurrentUser));
+                        decrypt = Encoding.UTF8.GetString(ProtectedData.Unprotect(encrypted_data, null, DataProtectionScope.CurrentUser));
                     }
                     catch (CryptographicException)
                     {
                         // 舊版設定檔的 DES 加密資料, 下次儲存時改以 DPAPI 加密
-                        decrypt = DESDecrypt(des_data);
+                        decrypt = DESDecrypt(encrypted_data);
                     }
                     if (!string.IsNullOrEmpty(decrypt))
                     {
@@ -339,20 +339,20 @@ namespace MdcQM
                         {
                             case "MDC":
                                 {
-                                    MDCProfile profile = new MDCProfile(xdoc, child);
-                                    this.Plugins.Add(profile.Key, profile);
+                                    MDCProfile mdcProfile = new MDCProfile(xdoc, child);
+                                    this.Plugins.Add(mdcProfile.Key, mdcProfile);
                                     break;
                                 }
                             case "IB":
                                 {
-                                    IBProfile profile2 = new IBProfile(xdoc, child);
-                                    this.Plugins.Add(profile2.Key, profile2);
+                                    IBProfile ibProfile = new IBProfile(xdoc, child);
+                                    this.Plugins.Add(ibProfile.Key, ibProfile);
                                     break;
                                 }
                             case "DDE":
                                 {
-                                    DDEProfile profile3 = new DDEProfile(xdoc, child);
-                                    this.Plugins.Add(profile3.Key, profile3);
+                                    DDEProfile ddeProfile = new DDEProfile(xdoc, child);
+                                    this.Plugins.Add(ddeProfile.Key, ddeProfile);
                                     break;
                                 }
                         }

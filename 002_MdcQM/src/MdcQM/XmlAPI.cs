@@ -18,9 +18,9 @@ namespace MdcQM
         public static XmlNode CreateNode(XmlDocument xdoc, string elementName, string value)
         {
             XmlNode result = xdoc.CreateNode(XmlNodeType.Element, elementName, string.Empty);
-            XmlNode node2 = xdoc.CreateNode(XmlNodeType.Text, string.Empty, string.Empty);
-            node2.Value = value;
-            result.AppendChild(node2);
+            XmlNode textNode = xdoc.CreateNode(XmlNodeType.Text, string.Empty, string.Empty);
+            textNode.Value = value;
+            result.AppendChild(textNode);
             return result;
         }
 

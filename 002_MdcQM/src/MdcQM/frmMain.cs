@@ -163,7 +163,7 @@ namespace MdcQM
             var ServiceDict = new Dictionary<string, Image>();
             var PluginState = new Dictionary<string, Image>();
             var PluginComunicateState = new Dictionary<string, Image>();
-            var IsOffLine=new Dictionary<string, Image>();
+            var PluginTrafficState=new Dictionary<string, Image>();
             
             
             ServiceDict.Add("MDC", Properties.Resources.PluginImgMDC);
@@ -179,9 +179,9 @@ namespace MdcQM
             PluginComunicateState.Add("~F", Properties.Resources.PluginOly_F);
             PluginComunicateState.Add("~T", Properties.Resources.PluginOly_T);
 
-            IsOffLine.Add("'S", Properties.Resources.PluginOly_S);
-            IsOffLine.Add("'R", Properties.Resources.PluginOly_R);
-            IsOffLine.Add("'SR", Properties.Resources.PluginOly_SR);
+            PluginTrafficState.Add("'S", Properties.Resources.PluginOly_S);
+            PluginTrafficState.Add("'R", Properties.Resources.PluginOly_R);
+            PluginTrafficState.Add("'SR", Properties.Resources.PluginOly_SR);
 
             foreach (var m in ServiceDict)
             {
@@ -215,7 +215,7 @@ namespace MdcQM
                             }
                             imglstPlugins.Images.Add(m.Key + n.Key + o.Key, stateBmp);
                             
-                            foreach (var p in IsOffLine)
+                            foreach (var p in PluginTrafficState)
                             {
                                 Bitmap bmp = new Bitmap(imglstPlugins.ImageSize.Width, imglstPlugins.ImageSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                                 using (Graphics g = Graphics.FromImage(bmp))
@@ -388,17 +388,17 @@ namespace MdcQM
                                 else
                                     keyString += "~F";
                                 
-                                string bingSending = string.Empty;
+                                string trafficSuffix = string.Empty;
                                 if ((DateTime.Now - obj.LastSend).TotalMilliseconds <= this.FlashIcon_ms)
-                                    bingSending += "S";
+                                    trafficSuffix += "S";
                                 if ((DateTime.Now - obj.LastRecv).TotalMilliseconds <= this.FlashIcon_ms)
-                                    bingSending += "R";
+                                    trafficSuffix += "R";
                                 // The apostrophe is added only when there was traffic. With no
                                 // traffic the key ends at "~T" or "~F", which also exists in the
                                 // image list.
-                                if (!string.IsNullOrEmpty(bingSending))
-                                    bingSending = "'" + bingSending;
-                                imageKey = keyString + bingSending;
+                                if (!string.IsNullOrEmpty(trafficSuffix))
+                                    trafficSuffix = "'" + trafficSuffix;
+                                imageKey = keyString + trafficSuffix;
                             }
                             break;
                         case ProxyState.StartedWarning:
@@ -410,14 +410,14 @@ namespace MdcQM
                                 else
                                     keyString += "~F";
 
-                                string bingSending = string.Empty;
+                                string trafficSuffix = string.Empty;
                                 if ((DateTime.Now - obj.LastSend).TotalMilliseconds <= this.FlashIcon_ms)
-                                    bingSending += "S";
+                                    trafficSuffix += "S";
                                 if ((DateTime.Now - obj.LastRecv).TotalMilliseconds <= this.FlashIcon_ms)
-                                    bingSending += "R";
-                                if (!string.IsNullOrEmpty(bingSending))
-                                    bingSending = "'" + bingSending;
-                                imageKey = keyString + bingSending;
+                                    trafficSuffix += "R";
+                                if (!string.IsNullOrEmpty(trafficSuffix))
+                                    trafficSuffix = "'" + trafficSuffix;
+                                imageKey = keyString + trafficSuffix;
                             }
                             break;
                         case ProxyState.Stoped:

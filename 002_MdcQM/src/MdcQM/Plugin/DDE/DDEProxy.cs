@@ -609,21 +609,20 @@ namespace MdcQM.Plugin.DDE
                 WaitHandle[] handles = new WaitHandle[] { _evtExit, _evtNew };
 
                 //# 工作:: DDE Advise Loop
-                bool boolExit = true;
+                bool boolRun = true;
 
-                // Despite its name, the flag means "keep running". It is set to false only on the
-                // exit signal.
-                while (boolExit)
+                // The flag is set to false only on the exit signal.
+                while (boolRun)
                 {
                     // WaitAny returns the lowest signalled index. Exit comes first in the array,
                     // so it wins when both events are set.
                     switch (WaitHandle.WaitAny(handles))
                     {
                         case 0: //# 結束
-                            boolExit = false;
+                            boolRun = false;
                             // This jumps to the loop test, which is now false, so the pending
                             // queue is not drained on exit.
-                            continue; //# ==> while (boolExit)
+                            continue; //# ==> while (boolRun)
 
                         // A new item was queued, so fall through to the drain loop below.
                         case 1: //# DDE Advise 請求
@@ -656,7 +655,7 @@ namespace MdcQM.Plugin.DDE
 
                     } //# 解佇列 =>while (_Queues.Count > 0);
 
-                } // # DDE Advise Loop => while (boolExit);
+                } // # DDE Advise Loop => while (boolRun);
             }
             catch
             {

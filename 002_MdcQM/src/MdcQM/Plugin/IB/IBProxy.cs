@@ -189,7 +189,7 @@ namespace MdcQM.Plugin.IB
                         if (Directory.Exists(checkdir)) {
                             string fileDictionary = Path.Combine(checkdir, @"Databases\Dictionary.ucs2.csv");
                             if (File.Exists(fileDictionary)) {
-                                int canws = 0;
+                                int changedRows = 0;
                                 // Each chart directory is compared with its own copy of the local rows.
                                 Dictionary<string, string> pending = new Dictionary<string, string>(dicts_dic);
                                 // Read with encoding detection and written back as UTF-16, the
@@ -209,7 +209,7 @@ namespace MdcQM.Plugin.IB
                                                 // replacement stays in pending and is appended
                                                 // below.
                                                 if (ncheck != checkrow) {
-                                                    canws++;
+                                                    changedRows++;
                                                 } else {
                                                     checkdictwrite.Add(checkrow);
                                                     // An identical row is kept and removed from the
@@ -229,12 +229,12 @@ namespace MdcQM.Plugin.IB
                                 }
                                 // Rewrites when a row changed or a local row was missing; the
                                 // logged count covers only the changed rows, not the added ones.
-                                if (canws + pending.Count > 0) {
+                                if (changedRows + pending.Count > 0) {
                                     foreach (KeyValuePair<string, string> ds in pending) {
                                         checkdictwrite.Add(ds.Value);
                                     }
                                     File.WriteAllLines(fileDictionary, checkdictwrite.ToArray(), Encoding.Unicode);
-                                    WriteLog(LogCenter.LogState.Information, string.Format("Multicharts 字典更新 {0}筆,成功 [{1}]", canws, fileDictionary));
+                                    WriteLog(LogCenter.LogState.Information, string.Format("Multicharts 字典更新 {0}筆,成功 [{1}]", changedRows, fileDictionary));
                                 }
                             } else {
                                 List<string> checkdictwrite = new List<string>();
