@@ -161,8 +161,7 @@ namespace IBProxyServer
         {
             do
             {
-                List<byte> tmp = obj.SendByteArray(this);
-                Send(tmp);
+                Send(obj.SendByteArray(this));
             }
             while (obj.GoNext());
         }
@@ -215,8 +214,7 @@ namespace IBProxyServer
                     throw new IBPSException(IBPSErrorCode.ClientVersionNotSupport, errmsg);
                 }
                 List<byte> request = new List<byte>();
-                request.Clear();
-                IBParamsList.AddParameter(request, 76);
+                IBParamsList.AddParameter(request, ServerVersion);
                 IBParamsList.AddParameter(request, DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
                 Send(request);
 
@@ -500,7 +498,7 @@ namespace IBProxyServer
             int ival;
             if (int.TryParse(str, out ival))
             {
-                return ival != 0 ? true : false;
+                return ival != 0;
             }
             if (string.Compare("true", str, true) == 0)
             {
@@ -601,8 +599,7 @@ namespace IBProxyServer
             WhatToShow = parent.ReadString();
             UseRth = parent.ReadInt();
             IgnoreSize = parent.ReadBool();
-            string miscOptionsStr = parent.ReadString();
-            MiscOptions = TagValue.StringToArr( miscOptionsStr );
+            MiscOptions = TagValue.StringToArr(parent.ReadString());
         }
 
         public int ReqId { get; private set; }

@@ -40,7 +40,6 @@ namespace IBProxyServer {
         /// One field only, the request id.
         /// </summary>
         protected override void onMakeByteArray(IBSession sess, List<Byte> ret) {
-            // 1
             IBParamsList.AddParameter(ret, ReqId); // INT:reqId
         }
         public override String ToString() {

@@ -609,7 +609,7 @@ namespace MdcQM
                 node.AppendChild(XmlAPI.CreateNode(xdoc, "Key", Key));
                 node.AppendChild(XmlAPI.CreateNode(xdoc, "Alias", Alias));
                 node.AppendChild(XmlAPI.CreateNode(xdoc, "AutoRun", AutoRun));
-                node.AppendChild(XmlAPI.CreateNode(xdoc, "Port", (int)Port));
+                node.AppendChild(XmlAPI.CreateNode(xdoc, "Port", Port));
                 root.AppendChild(node);
             }
 

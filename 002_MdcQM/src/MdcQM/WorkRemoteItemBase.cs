@@ -27,8 +27,7 @@ namespace MdcQM
                 {
                     return null;
                 }
-                TL localWork = LocalWork as TL;
-                return localWork.Mine;
+                return LocalWork.Mine;
             }
         }
     }

@@ -567,9 +567,6 @@ namespace MdcQM.Plugin.DDE
         // Advise Thread
         private void AdviseDDEThread()
         {           
-            // 工作佇列
-            Queue<QueueItem>  conns;
-
             //# DDE 服務建構
             DDEServer adviseDDEServer = null;
             // If Register fails, the error state is set and the thread ends without the loop.
@@ -635,7 +632,7 @@ namespace MdcQM.Plugin.DDE
                     while (_Queues.Count > 0)
                     {
                         //# Queue Pop()
-                        lock (conns = _Queues)
+                        lock (_Queues)
                         {
                             // The lock is held only for the dequeue. This keeps QueueAdd callers
                             // from waiting while Advise runs.
@@ -1034,8 +1031,6 @@ namespace MdcQM.Plugin.DDE
                             {
                                 // 組出 Symbol key
                                 string symKey = WorkSubscribeLocalBase.MakeSymbolKey(exch, symbol, column.Level);
-                                // 組出 SubItem key
-                                DDEWorkSubscribeL1Local.MakeUniqueKey(conversation.Topic, item);
 
                                 // 準備 Symbol
                                 WorkSubscribeLocalBase tb = null;
@@ -1109,8 +1104,6 @@ namespace MdcQM.Plugin.DDE
                             {
                                 // 組出 Symbol key
                                 string symKey = WorkSubscribeLocalBase.MakeSymbolKey(exch, symbol, column.Level);
-                                // 組出 SubItem key
-                                DDEWorkSubscribeL2Local.MakeUniqueKey(conversation.Topic, item);
 
                                 // 準備 Symbol
                                 WorkSubscribeLocalBase tb = null;

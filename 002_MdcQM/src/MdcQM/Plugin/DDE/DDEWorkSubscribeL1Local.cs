@@ -175,7 +175,7 @@ namespace MdcQM.Plugin.DDE {
     /// <summary>
     /// 訂閱項目
     /// </summary>
-    public new class DDESubItem : WorkSubscribeLocalBase.SubItemBase {
+    public class DDESubItem : WorkSubscribeLocalBase.SubItemBase {
       private string DDETopic_;
       private string DDEItem_;
       private DDEProxy.DdeMdcColumn Column_;

@@ -112,7 +112,7 @@ namespace MdcQM.Plugin.IB
             get {
                 // Resolves to <base>\data\<Profile.Key>, so two proxies with the same key share
                 // one dictionary source.
-                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "data", Profile.Key);
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", Profile.Key);
             }
         }
 
@@ -295,7 +295,7 @@ namespace MdcQM.Plugin.IB
                         
                         // Listens on every interface; a busy port throws here and leaves the state
                         // at StartFail.
-                        Start(new IPEndPoint(IPAddress.Any, (int)Profile.Port));
+                        Start(new IPEndPoint(IPAddress.Any, Profile.Port));
 
                         BGWorker.Start();
 

@@ -304,7 +304,7 @@ namespace MdcQM.Plugin.IB
                                 {
                                     if (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.BidPrice | MdcCSApi.QuotColumnDeal.BidVolume))
                                     {
-                                        IBProxyServer.SRMTickPrice srmbid = new IBProxyServer.SRMTickPrice(Message, IBProxyServer.TickType.BID, quot.Deal.BidPrice, (long)quot.Deal.BidVolume, true);
+                                        IBProxyServer.SRMTickPrice srmbid = new IBProxyServer.SRMTickPrice(Message, IBProxyServer.TickType.BID, quot.Deal.BidPrice, quot.Deal.BidVolume, true);
                                         this.Session.Send(srmbid);
                                     }
                                 }
@@ -313,7 +313,7 @@ namespace MdcQM.Plugin.IB
                                 {
                                     if (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.AskPrice | MdcCSApi.QuotColumnDeal.AskVolume))
                                     {
-                                        IBProxyServer.SRMTickPrice srmask = new IBProxyServer.SRMTickPrice(this.Message, IBProxyServer.TickType.ASK, quot.Deal.AskPrice, (long)quot.Deal.AskVolume, true);
+                                        IBProxyServer.SRMTickPrice srmask = new IBProxyServer.SRMTickPrice(this.Message, IBProxyServer.TickType.ASK, quot.Deal.AskPrice, quot.Deal.AskVolume, true);
                                         this.Session.Send(srmask);
                                     }
                                 }
@@ -325,7 +325,7 @@ namespace MdcQM.Plugin.IB
                                     MdcCSApi.QuotColumnDeal.LastPrice | MdcCSApi.QuotColumnDeal.Date | MdcCSApi.QuotColumnDeal.Time | MdcCSApi.QuotColumnDeal.TotalVolume | MdcCSApi.QuotColumnDeal.Volume) &&
                                     (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.TotalVolume)))
                                 {
-                                    IBProxyServer.SRMTickSize srmvolume = new IBProxyServer.SRMTickSize(this.Message, IBProxyServer.TickType.VOLUME, (long)quot.Deal.TotalVolume);
+                                    IBProxyServer.SRMTickSize srmvolume = new IBProxyServer.SRMTickSize(this.Message, IBProxyServer.TickType.VOLUME, quot.Deal.TotalVolume);
                                     this.Session.Send(srmvolume);
 
                                     // Shifts the deal time back by Basic.Utc minutes before
@@ -375,7 +375,7 @@ namespace MdcQM.Plugin.IB
                             {
                                 if (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.BidPrice | MdcCSApi.QuotColumnDeal.BidVolume))
                                 {
-                                    IBProxyServer.SRMTickPrice srmbid = new IBProxyServer.SRMTickPrice(Message, IBProxyServer.TickType.BID, quot.Deal.BidPrice, (long)quot.Deal.BidVolume, false);
+                                    IBProxyServer.SRMTickPrice srmbid = new IBProxyServer.SRMTickPrice(Message, IBProxyServer.TickType.BID, quot.Deal.BidPrice, quot.Deal.BidVolume, false);
                                     this.Session.Send(srmbid);
                                 }
                             }
@@ -384,7 +384,7 @@ namespace MdcQM.Plugin.IB
                             {
                                 if (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.AskPrice | MdcCSApi.QuotColumnDeal.AskVolume))
                                 {
-                                    IBProxyServer.SRMTickPrice srmask = new IBProxyServer.SRMTickPrice(this.Message, IBProxyServer.TickType.ASK, quot.Deal.AskPrice, (long)quot.Deal.AskVolume, false);
+                                    IBProxyServer.SRMTickPrice srmask = new IBProxyServer.SRMTickPrice(this.Message, IBProxyServer.TickType.ASK, quot.Deal.AskPrice, quot.Deal.AskVolume, false);
                                     this.Session.Send(srmask);
                                 }
                             }
@@ -437,7 +437,7 @@ namespace MdcQM.Plugin.IB
                             if (quot.Deal._flag.IsExistAll(MdcCSApi.QuotColumnDeal.LastPrice | MdcCSApi.QuotColumnDeal.Volume)
                                 && (issnap || quot.Deal._flag.IsUpdateSome(MdcCSApi.QuotColumnDeal.LastPrice | MdcCSApi.QuotColumnDeal.Volume)))
                             {
-                                IBProxyServer.SRMTickPrice srmlast = new IBProxyServer.SRMTickPrice(this.Message, IBProxyServer.TickType.LAST, quot.Deal.LastPrice, (long)quot.Deal.Volume, false);
+                                IBProxyServer.SRMTickPrice srmlast = new IBProxyServer.SRMTickPrice(this.Message, IBProxyServer.TickType.LAST, quot.Deal.LastPrice, quot.Deal.Volume, false);
                                 this.Session.Send(srmlast);
                             }
 
@@ -445,7 +445,7 @@ namespace MdcQM.Plugin.IB
                             {
                                 if (issnap || quot.Deal._flag.IsUpdateAll(MdcCSApi.QuotColumnDeal.TotalVolume))
                                 {
-                                    IBProxyServer.SRMTickSize srmvolume = new IBProxyServer.SRMTickSize(this.Message, IBProxyServer.TickType.VOLUME, (long)quot.Deal.TotalVolume);
+                                    IBProxyServer.SRMTickSize srmvolume = new IBProxyServer.SRMTickSize(this.Message, IBProxyServer.TickType.VOLUME, quot.Deal.TotalVolume);
                                     this.Session.Send(srmvolume);
                                 }
                             }

@@ -754,7 +754,7 @@ namespace MdcQM.Plugin.MDC
             {
                 // With profile key "A1", the folder is <base>\data\A1; the path is worked out
                 // again on every read.
-                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory.ToString(), "data", Profile.Key);
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", Profile.Key);
             }
         }
 

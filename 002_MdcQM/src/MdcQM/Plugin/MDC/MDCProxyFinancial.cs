@@ -48,10 +48,9 @@ namespace MdcQM.Plugin.MDC
 
             private Dictionary<string, Commodity> Commoditys_;
             /// <summary>
-            /// An object boxed from the number 1, used as the lock for Commoditys_, whose table is
-            /// replaced by each commodity response.
+            /// The lock for Commoditys_, whose table is replaced by each commodity response.
             /// </summary>
-            private object CommLock = 1;
+            private object CommLock = new object();
 
             /// <summary>
             /// Replaces the whole commodity and currency tables with the server's answer; any

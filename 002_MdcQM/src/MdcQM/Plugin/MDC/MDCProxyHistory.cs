@@ -286,7 +286,7 @@ namespace MdcQM.Plugin.MDC
                             WriteLog(LogState.Warning, string.Format("查詢Tick資料異常,原始資料{0}筆,僅轉換{1}筆,請連絡歷史資料提供者", Response.Datas.Count, j));
                         }
                     }
-                    remote.Response(ticks.ToArray());
+                    remote.Response(ticks);
                 }
                 else
                 {
