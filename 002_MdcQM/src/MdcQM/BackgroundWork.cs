@@ -142,9 +142,8 @@ namespace MdcQM
                         break;
 
                     case 1:
-                    // 258 is WaitHandle.WaitTimeout, so a heartbeat with no signal still runs a
-                    // full pass over the items.
-                    case 258:   // WaitTimeout
+                    // A heartbeat with no signal still runs a full pass over the items.
+                    case WaitHandle.WaitTimeout:
                         // request next
                         Listener.Heartbeat();
                         List<WorkItemBase> ws_retained = new List<WorkItemBase>(Works_.Capacity);
