@@ -67,7 +67,7 @@ namespace MdcQM.Plugin.MDC
             Profile = profile;
             UI = ui;
             // The background worker calls back into this proxy through IBackgroundListener, so
-            // Heartbeat refreshes LastWork on each cycle; 1000 is handed to the worker unchanged.
+            // Heartbeat refreshes LastWork on each heartbeat, every 1000 ms.
             BGWorker = new BackgroundWork(this, 1000);
             // The financial cache is created once per proxy and survives Stop/Start cycles, so its
             // in-memory dictionaries are reused on the next Start instead of being reloaded.

@@ -30,8 +30,8 @@ namespace MdcQM.Plugin.MDC
         {
             if (State == WorkState.Retry)
             {
-                // Blocking lookup with a 5000 timeout argument; while the result is null the state
-                // stays Retry, so the next pass tries again.
+                // Lookup of at most 5000 commodities; while the result is null the state stays
+                // Retry, so the next pass tries again.
                 Commodity[] commoditys = Proxy_.Financial.FindSymbol(LocalWork.Exchange, LocalWork.Symbol, LocalWork.Category, 5000);
                 if (commoditys != null)
                 {
