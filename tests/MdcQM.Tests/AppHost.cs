@@ -47,6 +47,12 @@ namespace MdcQM.Tests
                 Main = new frmMain();
                 Main.Shown += (s, e) => shown.Set();
                 Application.Run(Main);
+                // The log window frmMain keeps hidden is never disposed. At the runner's exit the
+                // finalizer of each of its tool strip combo boxes would reach mono's X11 driver
+                // after it is gone, and the exit would time out.
+                object logForm = typeof(frmMain).GetField("logForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Main);
+                foreach (string box in new[] { "cbSvc", "cbLimit" })
+                    GC.SuppressFinalize(typeof(frmLogViewer).GetField(box, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(logForm));
             });
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
